@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Diagnostics;
+using System.Windows.Forms;
+using System.Threading;
+using MediaPortal.Configuration;
+
+namespace MPDisplay2
+{
+  /// <summary>
+  /// Each call opens the file, appends one line and closes it again.
+  /// </summary>
+  class MPD2Log
+  {
+    public static string LogFile = Config.GetFile(Config.Dir.Log, "MPDisplay2.log");
+
+    #region Log
+
+    #region Helper Functions
+
+    public static string logDateTime
+    {
+      // Short date in the current culture, then the time of day with fractional seconds.
+      get { return DateTime.Now.ToShortDateString() + " " + TimeSpan.FromTicks(DateTime.Now.TimeOfDay.Ticks).ToString(); }
+    }
+
+    public static string logThreadName
+    {
+      // Unnamed threads produce "[]".
+      get { return "[" + Thread.CurrentThread.Name + "]: "; }
+    }
+    #endregion
+
+    #region Logwriter
+
+    public static void Error(string error)
+    {
+      using (StreamWriter w = File.AppendText(LogFile))
+      {
+        string LogString = logDateTime + " [Error]" + logThreadName;
+
+        w.WriteLine(LogString + error);
+      }
+    }
+
+    public static void Info(string error)
+    {
+      using (StreamWriter w = File.AppendText(LogFile))
+      {
+        string LogString = logDateTime + " [Info]" + logThreadName;
+
+        w.WriteLine(LogString + error);
+      }
+    }
+
+    public static void Debug(string error)
+    {
+      using (StreamWriter w = File.AppendText(LogFile))
+      {
+        string LogString = logDateTime + " [Debug]" + logThreadName;
+
+        w.WriteLine(LogString + error);
+      }
+    }
+
+    #endregion
+
+    #region LogExtendedInfo
+
+    #region File and Version Info
+
+    public static void StartLogging()
+    {
+      String MPinfos = logDateTime + ": MPDisplay2 (" + MPD2Plugin.Version + ") Starting on MediaPortal version:(" + FileVersionInfo.GetVersionInfo(Application.ExecutablePath).ProductVersion + ")" + Environment.NewLine;
+      // Overwrites the file, so everything logged before this call in the session is lost.
+      File.WriteAllText(LogFile, MPinfos);
+    }
+    #endregion
+
+    #endregion
+    #endregion
+  }
+}
