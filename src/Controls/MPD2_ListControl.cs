@@ -826,9 +826,10 @@ namespace MPDisplay2.Controls
       BackgroundImage = GetBackgroundImage();
     }
 
+    // Keeps the first visible row within the list, so a list rebuilt shorter shows no empty rows.
     private void RecalcScroll()
     {
-
+      selecteditem = Math.Max(0, Math.Min(selecteditem, Count - VisibleRowsCount));
     }
 
     public void SelectItem(int x, int y)

@@ -682,8 +682,11 @@ namespace MPDisplay2.MPDisplay2GUI
 
         }
 
+        // Going back after playback must not land on a player window.
         private void RemovePlayerPreviousWindows()
         {
+            MPD2Utils.PrevWindowList.RemoveAll(id => id == WindowMusic || id == WindowRadio || id == WindowVideo || id == WindowTV ||
+                                                     id == WindowRecording || id == WindowCDA || id == WindowDVD);
         }
 
 		/// <summary>

@@ -189,8 +189,8 @@ namespace MPDisplay2.MPDisplay2GUI
         // Maps a 0-100 percentage onto 0-128, so 50 gives 64 and 100 gives 128; values outside
         // 0-100 are not clamped.
         int brightLevel = brightness * 128 / 100;
-        // Stores the scaled 0-128 level, not the percentage passed in.
-        CurrentScreenBright = brightLevel;
+        // Stores the percentage passed in, which ScreenBrightness compares with its settings.
+        CurrentScreenBright = brightness;
         // A new device context is created for the configured screen on every call and released
         // after the ramp is set.
         DisplayContext = CreateDC(GUIBase.ScreenName, null, null, IntPtr.Zero);

@@ -23,7 +23,7 @@ namespace MPDisplay2.MPDisplay2GUI
       float intermediateStart = (float)start;
       float intermediateEnd = (float)end;
 
-      return Utility.interpolate<float>(intermediateStart, intermediateEnd, dPercentage);
+      return (float)Utility.interpolate(intermediateStart, intermediateEnd, dPercentage);
     }
   }
 }

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using MediaPortal;
+using MediaPortal.Configuration;
+using MediaPortal.GUI.Library;
+using MediaPortal.Player;
+using MPDisplay2.Controls;
+using MPDisplay2.MPDisplay2GUI;
+using Xunit;
+using Action = MediaPortal.GUI.Library.Action;
+using static MPDisplay2.Tests.PluginFixture;
+
+namespace MPDisplay2.Tests
+{
+  /// <summary>
+  /// The plugin as the host runs it: started once through IPlugin, driven by the stand-in host's
+  /// commands, and stopped by the last test.
+  /// </summary>
+  [TestCaseOrderer("MPDisplay2.Tests.StopLastOrderer", "MPDisplay2.Tests")]
+  public class PluginTests : IClassFixture<PluginFixture>
+  {
+    private readonly PluginFixture plugin;
+
+    public PluginTests(PluginFixture fixture)
+    {
+      plugin = fixture;
+      Reset();
+    }
+
+    [Fact]
+    public void StartLogsClosesSplashAndShowsHomeWindow()
+    {
+      string log = File.ReadAllText(Config.GetFile(Config.Dir.Log, "MPDisplay2.log"));
+      Assert.Contains(": MPDisplay2 (" + MPD2Plugin.Version + ") Starting", log.Split('\n')[0]);
+      WaitFor(() => !MPD2Plugin.splashscreen.Visible);
+      Assert.True(OnUI(() => GUIBase.GUIBaseRef.Visible));
+      Assert.Equal("Home", OnUI(() => MPD2Utils.GetCurretWindow().Name));
+    }
+
+    [Fact]
+    public void ButtonPressAnimatesThenSendsItsActionAndIsBackAtItsSize()
+    {
+      Control select = SkinControl(0, "Control5");
+      var bounds = OnUI(() => select.Bounds);
+      var actions = new List<Action.ActionType>();
+      OnActionHandler record = a => actions.Add(a.wID);
+      GUIGraphicsContext.OnNewAction += record;
+      try
+      {
+        Press(select, 10, 10);
+        Assert.Empty(actions);
+        WaitFor(() => actions.Count > 0);
+      }
+      finally
+      {
+        GUIGraphicsContext.OnNewAction -= record;
+      }
+      Assert.Equal(Action.ActionType.ACTION_SELECT_ITEM, Assert.Single(actions));
+      Assert.Equal(bounds, OnUI(() => select.Bounds));
+    }
+
+    [Fact]
+    public void PlaybackSwitchesToThePlayerWindowAndStopSwitchesBack()
+    {
+      Host.Execute("play music song.mp3");
+      WaitForWindow(1);
+      Assert.False(OnUI(() => MPD2Utils.GetWindowByID(0).Visible));
+      Assert.Empty(OnUI(() => GUIBase.GUIBaseRef.Controls.OfType<PictureBox>().ToList()));
+
+      Host.Execute("stop");
+      WaitForWindow(0);
+      Assert.False(OnUI(() => MPD2Utils.GetWindowByID(1).Visible));
+    }
+
+    [Fact]
+    public void StoppingPlaybackTakesPlayerWindowsOutOfTheHistory()
+    {
+      Host.Execute("play music song.mp3");
+      WaitForWindow(1);
+      Host.Execute("fullscreen on");
+      Host.Execute("play video film.mkv");
+      WaitForWindow(2);
+      Assert.Equal(new[] { 0, 1 }, OnUI(() => MPD2Utils.PrevWindowList.Skip(MPD2Utils.PrevWindowList.Count - 2).ToArray()));
+
+      Host.Execute("stop");
+      Assert.DoesNotContain(OnUI(() => MPD2Utils.PrevWindowList.ToList()), id => id == 1 || id == 2);
+    }
+
+    [Fact]
+    public void SkinDialogFollowsTheHostDialog()
+    {
+      Control dialog = OnUI(() => GUIBase.GUIBaseRef.Controls.OfType<MPD2_Dialog>().Single(d => d.DialogID == 10));
+      Host.Execute("dialog 2002");
+      WaitFor(() => OnUI(() => dialog.Visible));
+      Host.Execute("dialog close");
+      WaitFor(() => OnUI(() => !dialog.Visible));
+      Assert.True(OnUI(() => MPD2Utils.GetWindowByID(0).Visible));
+    }
+
+    [Fact]
+    public void RecordingRuleFollowsTheTvServer()
+    {
+      Control recording = SkinControl(0, "Control8");
+      Host.Execute("record on");
+      WaitFor(() => OnUI(() => recording.Visible));
+      Host.Execute("record off");
+      WaitFor(() => OnUI(() => !recording.Visible));
+    }
+
+    [Fact]
+    public void ListFirstRowStaysInRangeWhenRebuiltShorter()
+    {
+      MPD2_ListControl list = (MPD2_ListControl)SkinControl(0, "Control2");
+      Host.Execute("facade 501 " + string.Join(";", Enumerable.Range(1, 40).Select(i => "Song " + i)));
+      Host.Execute("window 501");
+      WaitFor(() => OnUI(() => list.Count == 40));
+      GUIControl.SelectItemControl(501, 50, 39);
+      WaitFor(() => OnUI(() => list.selecteditem > 0));
+
+      Host.Execute("buttons 35 Play;Shuffle;Repeat");
+      Host.Execute("window 35");
+      WaitFor(() => OnUI(() => list.Count == 3));
+      Assert.Equal(0, OnUI(() => list.selecteditem));
+    }
+
+    [Fact]
+    public void PressOnTheVolumeBarSetsTheHostVolume()
+    {
+      Host.Execute("volume 10");
+      Host.Execute("play music song.mp3");
+      WaitForWindow(1);
+      Control volume = SkinControl(1, "Control3");
+      Press(volume, OnUI(() => volume.Width) * 3 / 4, 5);
+      Assert.Equal(75, g_Player.Volume);
+    }
+
+    [Fact]
+    public void EqualizerFollowsTheSpectrumAndItsPeaksHoldThenFall()
+    {
+      Host.Execute("spectrum 1 1 1 1 1 1 1 1 0.5 0.5 0.5 0.5 0.5 0.5 0.5 0.5");
+      Host.Execute("play music song.mp3");
+      WaitForWindow(1);
+      MPD2_Equalizer equalizer = (MPD2_Equalizer)SkinControl(1, "Control4");
+      int height = OnUI(() => equalizer.Height);
+      WaitFor(() => OnUI(() => equalizer.Bands[0].Value == height && equalizer.Bands[15].Value == height / 2));
+
+      Host.Execute("spectrum 0");
+      WaitFor(() => OnUI(() => equalizer.Bands[0].Value == 0));
+      Assert.True(OnUI(() => equalizer.Bands[0].Falloff) > height / 2);
+      WaitFor(() => OnUI(() => equalizer.Bands[0].Falloff == 0));
+    }
+
+    [Fact]
+    public void StopEndsTheGuiThread()
+    {
+      plugin.Plugin.Stop();
+      Assert.False(plugin.GuiThread.IsAlive);
+    }
+  }
+}
