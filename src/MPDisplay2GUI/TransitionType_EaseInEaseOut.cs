@@ -1,35 +1,20 @@
-using System;
+using System.Collections.Generic;
 
 namespace MPDisplay2.MPDisplay2GUI
 {
+  public class TransitionType_EaseInEaseOut : TransitionType_UserDefined
+  {
     /// <summary>
-    /// This transition type starts slowly, speeds up to the middle and slows again towards the end
-    /// time, when 100% is output.
+    /// Starts slowly, speeds up to the middle and slows again towards the transition time,
+    /// when the destination is reached.
     /// </summary>
-    public class TransitionType_EaseInEaseOut : ITransitionType
+    public TransitionType_EaseInEaseOut(int iTransitionTime)
     {
-        private double m_dTransitionTime = 0;
+      IList<TransitionElement> transitionList = new List<TransitionElement>();
 
-		public TransitionType_EaseInEaseOut (int iTransitionTime)
-		{
-            if (iTransitionTime <= 0)
-                throw new Exception ("Transition time must be greater than zero.");
-            m_dTransitionTime = (double)iTransitionTime;
-        }
+      transitionList.Add(new TransitionElement(100, 100, InterpolationMethod.EaseInEaseOut));
 
-		#region ITransitionType interface
-		public void onTimer (int iTime, out double dPercentage, out bool bCompleted)
-		{
-            double x = (iTime / m_dTransitionTime);
-            dPercentage = TransitionType_UserDefined.curve(x, InterpolationMethod.EaseInEaseOut);
-            if (x >= 1)
-            {
-                dPercentage = 1;
-                bCompleted = true;
-            }
-            else
-                bCompleted = false;
-        }
-		#endregion
-	}
+      setup(transitionList, iTransitionTime);
+    }
+  }
 }

@@ -1,34 +1,19 @@
-using System;
+using System.Collections.Generic;
 
 namespace MPDisplay2.MPDisplay2GUI
 {
+  public class TransitionType_Linear : TransitionType_UserDefined
+  {
     /// <summary>
-    /// This transition type moves at a constant speed, reaching 100% at the end time.
+    /// Moves at a constant speed, reaching the destination at the transition time.
     /// </summary>
-    public class TransitionType_Linear : ITransitionType
+    public TransitionType_Linear(int iTransitionTime)
     {
-        private double m_dTransitionTime = 0;
+      IList<TransitionElement> transitionList = new List<TransitionElement>();
 
-		public TransitionType_Linear (int iTransitionTime)
-		{
-            if (iTransitionTime <= 0)
-                throw new Exception ("Transition time must be greater than zero.");
-            m_dTransitionTime = (double)iTransitionTime;
-        }
+      transitionList.Add(new TransitionElement(100, 100, InterpolationMethod.Linear));
 
-		#region ITransitionType interface
-		public void onTimer (int iTime, out double dPercentage, out bool bCompleted)
-		{
-            double x = (iTime / m_dTransitionTime);
-            dPercentage = TransitionType_UserDefined.curve(x, InterpolationMethod.Linear);
-            if (x >= 1)
-            {
-                dPercentage = 1;
-                bCompleted = true;
-            }
-            else
-                bCompleted = false;
-        }
-		#endregion
-	}
+      setup(transitionList, iTransitionTime);
+    }
+  }
 }

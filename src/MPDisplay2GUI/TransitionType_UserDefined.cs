@@ -45,7 +45,7 @@ namespace MPDisplay2.MPDisplay2GUI
     }
 
     /// <summary>Progress along one element, 0 to 1, for the elapsed fraction x of it.</summary>
-    internal static double curve(double x, InterpolationMethod method)
+    private static double curve(double x, InterpolationMethod method)
     {
       switch (method)
       {
