@@ -119,6 +119,7 @@ namespace MPDisplay2.Controls
         // is parsed as a literal number.
         property = MPD2_TimeCtrlXML.GetValueAsString(ctrlName, "Value", "");
         this.Invalidate();
+        StartThread();
       }
     }
     #endregion

@@ -235,6 +235,8 @@ namespace MPDisplay2.Controls
         base.OnMouseDown(e);
         proMouseDown = true;
         ProX = e.X;
+        // The drag goes on from the position the bar shows.
+        ProSeek = provalue;
       }
     }
 

@@ -65,6 +65,7 @@ namespace MPDisplay2.Controls
             // Cleared while the controls are rebuilt and set again only after the skin file has
             // been read completely.
             IsWindowLoaded = false;
+            CreateHandle();
             SkinXml = skinXml;
             MPD2XmlReadWrite XmlReader = new MPD2XmlReadWrite(MPD2Utils.PathSkin + skinXml);
             try

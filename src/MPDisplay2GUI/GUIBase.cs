@@ -83,6 +83,9 @@ namespace MPDisplay2.MPDisplay2GUI
             // during loading.
             StartMPevents();
             splashmsg = "Initialize MPDisplay2....";
+            // The form and each window make their handles before their controls load, so the
+            // labels that measure their text while loading are made inside them.
+            CreateHandle();
             InitializeGUI();
             splashmsg = "Starting MPDisplay2....";
 		}

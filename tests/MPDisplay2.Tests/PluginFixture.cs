@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -68,11 +69,36 @@ namespace MPDisplay2.Tests
       return OnUI(() => MPD2Utils.GetWindowByID(windowId).Controls[name]);
     }
 
-    /// <summary>Presses a control as a touch does, at the given point.</summary>
-    public static void Press(Control control, int x, int y)
+    /// <summary>Presses a control as a touch does, at the given point, or moves over it with "OnMouseMove".</summary>
+    public static void Press(Control control, int x, int y, string handler = "OnMouseDown")
     {
-      OnUI(() => typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+      OnUI(() => typeof(Control).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
         .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) }));
+    }
+
+    /// <summary>What the screen shows where a skin control lies in its window.</summary>
+    public static Bitmap OnScreen(Control control)
+    {
+      Rectangle bounds = OnUI(() => control.Parent.RectangleToScreen(control.Bounds));
+      var shot = new Bitmap(bounds.Width, bounds.Height);
+      using (Graphics graphics = Graphics.FromImage(shot))
+        graphics.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);
+      return shot;
+    }
+
+    /// <summary>Waits until the screen over the control shows the colour at each fraction of its width, mid-height.</summary>
+    public static void WaitForColours(Control control, params (double across, Color colour)[] expected)
+    {
+      WaitFor(() =>
+      {
+        using (Bitmap shot = OnScreen(control))
+          return expected.All(e => Near(shot.GetPixel((int)(shot.Width * e.across), shot.Height / 2), e.colour));
+      });
+    }
+
+    private static bool Near(Color a, Color b)
+    {
+      return Math.Abs(a.R - b.R) + Math.Abs(a.G - b.G) + Math.Abs(a.B - b.B) < 40;
     }
 
     /// <summary>Brings host and plugin back to the home window with nothing playing.</summary>
@@ -89,12 +115,16 @@ namespace MPDisplay2.Tests
     }
   }
 
-  /// <summary>Runs the test that stops the plugin after the others of its class.</summary>
-  public class StopLastOrderer : ITestCaseOrderer
+  /// <summary>
+  /// Runs the test of the music window's first opening before the others of its class, and the
+  /// test that stops the plugin after them.
+  /// </summary>
+  public class PluginTestOrderer : ITestCaseOrderer
   {
     public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
     {
-      return testCases.OrderBy(t => t.TestMethod.Method.Name == nameof(PluginTests.StopEndsTheGuiThread));
+      return testCases.OrderBy(t => t.TestMethod.Method.Name == nameof(PluginTests.ProgressBarShowsItsPropertyTheFirstTimeItsWindowOpens) ? 0
+                                  : t.TestMethod.Method.Name == nameof(PluginTests.StopEndsTheGuiThread) ? 2 : 1);
     }
   }
 }

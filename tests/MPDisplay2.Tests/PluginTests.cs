@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using MediaPortal;
 using MediaPortal.Configuration;
@@ -19,7 +21,7 @@ namespace MPDisplay2.Tests
   /// The plugin as the host runs it: started once through IPlugin, driven by the stand-in host's
   /// commands, and stopped by the last test.
   /// </summary>
-  [TestCaseOrderer("MPDisplay2.Tests.StopLastOrderer", "MPDisplay2.Tests")]
+  [TestCaseOrderer("MPDisplay2.Tests.PluginTestOrderer", "MPDisplay2.Tests")]
   public class PluginTests : IClassFixture<PluginFixture>
   {
     private readonly PluginFixture plugin;
@@ -151,6 +153,90 @@ namespace MPDisplay2.Tests
       WaitFor(() => OnUI(() => equalizer.Bands[0].Value == 0));
       Assert.True(OnUI(() => equalizer.Bands[0].Falloff) > height / 2);
       WaitFor(() => OnUI(() => equalizer.Bands[0].Falloff == 0));
+    }
+
+    [Fact]
+    public void LabelShowsItsPropertyOnScreen()
+    {
+      Control label = SkinControl(0, "Control1");
+      Host.Execute("property #currentmodule My Music");
+      Assert.Equal("My Music", OnUI(() => ((MPD2_Label)label).Label));
+      // Text pixels where the label lies in its window: a label Mono parked elsewhere leaves none.
+      WaitFor(() =>
+      {
+        using (Bitmap shot = OnScreen(label))
+          return Enumerable.Range(0, shot.Width).Any(x => shot.GetPixel(x, shot.Height / 2).GetBrightness() > 0.5f);
+      });
+    }
+
+    [Fact]
+    public void ProgressBarShowsItsPropertyTheFirstTimeItsWindowOpens()
+    {
+      Host.Execute("property #Play.Current.Rating 7");
+      Host.Execute("play music song.mp3");
+      WaitForWindow(1);
+      WaitForColours(SkinControl(1, "Control2"), (0.5, Color.FromArgb(70, 130, 180)), (0.9, Color.Black));
+    }
+
+    [Fact]
+    public void TrackBarDragSeeksOnFromThePlayedPosition()
+    {
+      Host.Execute("play music song.mp3 200");
+      WaitForWindow(1);
+      g_Player.SeekAbsolute(50);
+      Control bar = SkinControl(1, "Control1");
+      WaitForColours(bar, (0.2, Color.FromArgb(70, 130, 180)));
+
+      Press(bar, 100, 10);
+      Press(bar, 110, 10, "OnMouseMove");
+      Assert.InRange(g_Player.CurrentPosition, 51, 54);
+    }
+
+    [Fact]
+    public void ImageShowsThePictureNamedByItsProperty()
+    {
+      Host.Execute("property #selectedthumb " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "MPDisplay2", "Skin", "Default", "Images", "tv_timeshift.png"));
+      WaitForColours(SkinControl(0, "Control3"), (0.5, Color.FromArgb(200, 40, 40)));
+    }
+
+    [Fact]
+    public void TvProgressBarTakesTheRecordPercentagesWhenTheChannelDialogCloses()
+    {
+      Host.Execute("fullscreen on");
+      Host.Execute("play tv channel.ts 100");
+      WaitForWindow(2);
+      g_Player.SeekAbsolute(50);
+      Host.Execute("dialog 600");
+      // The plugin looks at the host's dialog every 250 ms.
+      Thread.Sleep(1000);
+      Host.Execute("dialog close");
+      // Time-shift (red) up to half, live (green) beyond.
+      WaitForColours(SkinControl(2, "Control1"), (0.25, Color.FromArgb(200, 40, 40)), (0.75, Color.FromArgb(40, 170, 70)));
+    }
+
+    [Fact]
+    public void ListTapSelectsTheRowInTheHostAndASecondTapSelectsTheItem()
+    {
+      MPD2_ListControl list = (MPD2_ListControl)SkinControl(0, "Control2");
+      Host.Execute("facade 501 Song one;Song two;Song three");
+      Host.Execute("window 501");
+      WaitFor(() => OnUI(() => list.Count == 3));
+      int secondRow = OnUI(() => list.ItemInnerClientRect.Y + list.ItemHeight * 3 / 2);
+      var actions = new List<Action.ActionType>();
+      OnActionHandler record = a => actions.Add(a.wID);
+      GUIGraphicsContext.OnNewAction += record;
+      try
+      {
+        Press(list, 10, secondRow);
+        Assert.Equal("Song two", GUIPropertyManager.GetProperty("#selecteditem"));
+        Assert.Empty(actions);
+        Press(list, 10, secondRow);
+      }
+      finally
+      {
+        GUIGraphicsContext.OnNewAction -= record;
+      }
+      Assert.Equal(Action.ActionType.ACTION_SELECT_ITEM, Assert.Single(actions));
     }
 
     [Fact]

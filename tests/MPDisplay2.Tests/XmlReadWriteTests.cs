@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace MPDisplay2.Tests
+{
+  public class XmlReadWriteTests
+  {
+    [Fact]
+    public void ValueIsWrittenSavedReadBackAndRemoved()
+    {
+      string file = Path.Combine(Path.GetTempPath(), "mpdisplay2-settings-" + Guid.NewGuid() + ".xml");
+      try
+      {
+        using (var settings = new MPD2XmlReadWrite(file))
+          settings.SetValue("PLUGIN SETTINGS", "Skin", "Dark");
+        using (var settings = new MPD2XmlReadWrite(file))
+        {
+          Assert.Equal("Dark", settings.GetValueAsString("PLUGIN SETTINGS", "Skin", "Default"));
+          settings.RemoveEntry("PLUGIN SETTINGS", "Skin");
+        }
+        using (var settings = new MPD2XmlReadWrite(file))
+          Assert.Equal("Default", settings.GetValueAsString("PLUGIN SETTINGS", "Skin", "Default"));
+      }
+      finally
+      {
+        File.Delete(file);
+      }
+    }
+  }
+}
