@@ -13,6 +13,7 @@ using MPDisplay2.MPDisplay2GUI;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
+using ActionType = MediaPortal.GUI.Library.Action.ActionType;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -74,6 +75,23 @@ namespace MPDisplay2.Tests
     {
       OnUI(() => typeof(Control).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
         .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) }));
+    }
+
+    /// <summary>Runs the work, which sees the list as it fills, and returns the actions the plugin sent the host meanwhile.</summary>
+    public static List<ActionType> ActionsDuring(System.Action<List<ActionType>> work)
+    {
+      var actions = new List<ActionType>();
+      OnActionHandler record = a => actions.Add(a.wID);
+      GUIGraphicsContext.OnNewAction += record;
+      try
+      {
+        work(actions);
+      }
+      finally
+      {
+        GUIGraphicsContext.OnNewAction -= record;
+      }
+      return actions;
     }
 
     /// <summary>What the screen shows where a skin control lies in its window.</summary>

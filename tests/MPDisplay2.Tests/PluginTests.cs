@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -47,19 +46,12 @@ namespace MPDisplay2.Tests
     {
       Control select = SkinControl(0, "Control5");
       var bounds = OnUI(() => select.Bounds);
-      var actions = new List<Action.ActionType>();
-      OnActionHandler record = a => actions.Add(a.wID);
-      GUIGraphicsContext.OnNewAction += record;
-      try
+      var actions = ActionsDuring(sent =>
       {
         Press(select, 10, 10);
-        Assert.Empty(actions);
-        WaitFor(() => actions.Count > 0);
-      }
-      finally
-      {
-        GUIGraphicsContext.OnNewAction -= record;
-      }
+        Assert.Empty(sent);
+        WaitFor(() => sent.Count > 0);
+      });
       Assert.Equal(Action.ActionType.ACTION_SELECT_ITEM, Assert.Single(actions));
       Assert.Equal(bounds, OnUI(() => select.Bounds));
     }
@@ -222,20 +214,13 @@ namespace MPDisplay2.Tests
       Host.Execute("window 501");
       WaitFor(() => OnUI(() => list.Count == 3));
       int secondRow = OnUI(() => list.ItemInnerClientRect.Y + list.ItemHeight * 3 / 2);
-      var actions = new List<Action.ActionType>();
-      OnActionHandler record = a => actions.Add(a.wID);
-      GUIGraphicsContext.OnNewAction += record;
-      try
+      var actions = ActionsDuring(sent =>
       {
         Press(list, 10, secondRow);
         Assert.Equal("Song two", GUIPropertyManager.GetProperty("#selecteditem"));
-        Assert.Empty(actions);
+        Assert.Empty(sent);
         Press(list, 10, secondRow);
-      }
-      finally
-      {
-        GUIGraphicsContext.OnNewAction -= record;
-      }
+      });
       Assert.Equal(Action.ActionType.ACTION_SELECT_ITEM, Assert.Single(actions));
     }
 
