@@ -8,11 +8,13 @@ using MediaPortal.Configuration;
 namespace MPDisplay2
 {
   /// <summary>
-  /// Each call opens the file, appends one line and closes it again.
+  /// Each call opens the file, appends one line and closes it again. Calls from several threads
+  /// take turns, as the file is opened for one writer at a time.
   /// </summary>
   class MPD2Log
   {
     public static string LogFile = Config.GetFile(Config.Dir.Log, "MPDisplay2.log");
+    private static readonly object FileLock = new object();
 
     #region Log
 
@@ -35,6 +37,7 @@ namespace MPDisplay2
 
     public static void Error(string error)
     {
+      lock (FileLock)
       using (StreamWriter w = File.AppendText(LogFile))
       {
         string LogString = logDateTime + " [Error]" + logThreadName;
@@ -45,6 +48,7 @@ namespace MPDisplay2
 
     public static void Info(string error)
     {
+      lock (FileLock)
       using (StreamWriter w = File.AppendText(LogFile))
       {
         string LogString = logDateTime + " [Info]" + logThreadName;
@@ -55,6 +59,7 @@ namespace MPDisplay2
 
     public static void Debug(string error)
     {
+      lock (FileLock)
       using (StreamWriter w = File.AppendText(LogFile))
       {
         string LogString = logDateTime + " [Debug]" + logThreadName;
@@ -73,7 +78,8 @@ namespace MPDisplay2
     {
       String MPinfos = logDateTime + ": MPDisplay2 (" + MPD2Plugin.Version + ") Starting on MediaPortal version:(" + FileVersionInfo.GetVersionInfo(Application.ExecutablePath).ProductVersion + ")" + Environment.NewLine;
       // Overwrites the file, so everything logged before this call in the session is lost.
-      File.WriteAllText(LogFile, MPinfos);
+      lock (FileLock)
+        File.WriteAllText(LogFile, MPinfos);
     }
     #endregion
 

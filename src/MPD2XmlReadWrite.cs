@@ -179,7 +179,7 @@ namespace MPDisplay2
 
     public void RemoveEntry(string section, string entry)
     {
-      if (document == null) return;
+      if (document == null || document.DocumentElement == null) return;
       string path = GetSectionsPath(section) + "/" + GetEntryPath(entry);
       XmlNode node = document.DocumentElement.SelectSingleNode(path);
       if (node == null) return;
@@ -235,11 +235,16 @@ namespace MPDisplay2
       List<string> lists = new List<string>();
 
 
-      if (document != null)
+      if (document != null && document.DocumentElement != null)
       {
         string path = GetSectionsPath(section);
 
-        foreach (XmlNode node in document.DocumentElement.SelectSingleNode(path))
+        XmlNode sectionNode = document.DocumentElement.SelectSingleNode(path);
+        // A missing section gives an empty list.
+        if (sectionNode == null)
+          return lists;
+
+        foreach (XmlNode node in sectionNode)
         {
           foreach (XmlAttribute attr in node.Attributes)
           {

@@ -44,7 +44,8 @@ namespace MPDisplay2.Controls
                 if (System.IO.File.Exists(value))
                 {
                     // Image.FromFile keeps the file open for as long as the image lives. The file
-                    // stays locked while the item holds it.
+                    // stays locked while the item holds it, and is let go when a new one replaces it.
+                    if (ThumbImage != null) ThumbImage.Dispose();
                     ThumbImage = Image.FromFile(value);
                 }
             }

@@ -69,7 +69,8 @@ namespace MPDisplay2.Controls
                 {
                     // The bitmap is scaled to the control's current size. The Stretch layout set
                     // in the constructor fills any later size.
-                    this.BackgroundImage = new Bitmap(Bitmap.FromFile(imgFile), this.Size);
+                    using (Image source = Bitmap.FromFile(imgFile))
+                        this.BackgroundImage = new Bitmap(source, this.Size);
                 }
 
                 // An unknown color name gives a color with all components zero, not the default
@@ -107,7 +108,8 @@ namespace MPDisplay2.Controls
 
                     // This happens before Width and Height are read below, so the bitmap gets the
                     // old size and Stretch fits it to the new one.
-                    this.BackgroundImage = new Bitmap(Bitmap.FromFile(imgFile), this.Size);
+                    using (Image source = Bitmap.FromFile(imgFile))
+                        this.BackgroundImage = new Bitmap(source, this.Size);
                 }
 
                 this.Size = new System.Drawing.Size(

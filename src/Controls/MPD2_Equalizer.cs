@@ -36,6 +36,15 @@ namespace MPDisplay2.Controls
       UpdateStyles();
       LoadDefault();  // Basic Fallback
     }
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+      {
+        StopThread();
+        if (IMG != null) IMG.Dispose();
+      }
+      base.Dispose(disposing);
+    }
     private void LoadDefault()
     {
       MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + "GlobalSettings.xml");
@@ -69,6 +78,7 @@ namespace MPDisplay2.Controls
         if (System.IO.File.Exists(IPath))
         {
           HasImg = true;
+          if (IMG != null) IMG.Dispose();
           IMG = Image.FromFile(IPath);
         }
 

@@ -135,14 +135,15 @@ namespace MPDisplay2.Controls
 
     private void CreateTextBitmap()
     {
-      // Any failure leaves textBitmap as it was, for example a zero-width bitmap from an empty
-      // label.
+      // Any failure leaves no bitmap, so nothing shows, for example a zero-width bitmap from an
+      // empty label.
       try
       {
         // Font pixel size is Height*3/3.4, about 0.88 of the height; a height of 34 gives 30 px.
         // The bitmap is as wide as the measured label.
         using (Font font = new Font(fontName, ((this.Height * 3) / 3.4f), FontStyle.Regular, GraphicsUnit.Pixel))
-        using (Bitmap textBmp = new Bitmap((int)(this.CreateGraphics().MeasureString(label, font).Width), this.Height, this.CreateGraphics()))
+        using (Graphics screen = this.CreateGraphics())
+        using (Bitmap textBmp = new Bitmap((int)(screen.MeasureString(label, font).Width), this.Height, screen))
         {
           using (Graphics textGrafx = Graphics.FromImage(textBmp))
           {
@@ -196,15 +197,23 @@ namespace MPDisplay2.Controls
           }
 
           // A copy is kept because textBmp is disposed when its using block ends.
+          Bitmap oldBitmap = textBitmap;
           textBitmap = new Bitmap(textBmp);
+          if (oldBitmap != null) oldBitmap.Dispose();
         }
       }
-      catch { }
+      catch
+      {
+        if (textBitmap != null) textBitmap.Dispose();
+        textBitmap = null;
+      }
     }
 
     protected override void OnPaint(PaintEventArgs pe)
     {
       base.OnPaint(pe);
+      if (textBitmap == null)
+        return;
       Rectangle textRectangle;
       // The bitmap is drawn unscaled; anything past the target rectangle is clipped.
       if (textAlign == "Right")

@@ -34,6 +34,14 @@ namespace MPDisplay2.Controls
       {
         components.Dispose();
       }
+      if (disposing)
+      {
+        GUIPropertyManager.OnPropertyChanged -= new GUIPropertyManager.OnPropertyChangedHandler(GUIPropertyManager_OnPropertyChanged);
+        GUIWindowManager.OnActivateWindow -= new GUIWindowManager.WindowActivationHandler(GUIWindowManager_OnActivateWindow);
+        if (ImgCover != null) ImgCover.Dispose();
+        if (ImgDefault != null) ImgDefault.Dispose();
+        if (ImgImage != null) ImgImage.Dispose();
+      }
       base.Dispose( disposing );
     }
 
@@ -173,6 +181,7 @@ namespace MPDisplay2.Controls
             ImgPath = MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkinImages + tmpSplit[0];
             ImgProp = tmpSplit[1];
 
+            ImgExt = "";
             if (tmpSplit.Length >= 3)
             {
               ImgExt = tmpSplit[2];
@@ -209,6 +218,7 @@ namespace MPDisplay2.Controls
             ImgPath = MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkinImages + tmpSplit[0];
             ImgProp = tmpSplit[1];
 
+            ImgExt = "";
             if (tmpSplit.Length >= 3)
             {
               ImgExt = tmpSplit[2];
@@ -260,8 +270,18 @@ namespace MPDisplay2.Controls
         // A missing file clears HasImage, so OnPaint falls back to the default picture.
         if (System.IO.File.Exists(value))
         {
+          Image oldImage = this.ImgImage;
           HasImage = true;
           this.ImgImage = Image.FromFile(value);
+          // The replaced picture is disposed on the UI thread, which paints it; property changes
+          // set a new one on the host's threads.
+          if (oldImage != null)
+          {
+            if (InvokeRequired)
+              BeginInvoke(new MethodInvoker(oldImage.Dispose));
+            else
+              oldImage.Dispose();
+          }
         }
         else
         {

@@ -151,8 +151,7 @@ namespace MPDisplay2.Controls
           TextScroll = xWW.GetValueAsBool(ctrlName, "Scroll", true);
         }
         textAlign = xWW.GetValueAsString(ctrlName, "TextAlign", "Left");
-        // The setter ignores empty text, so this keeps the current label and only rebuilds the
-        // bitmap with the new size, font and colours.
+        // Clears the text; UpdateLabel below sets it again with the new size, font and colours.
         Label = "";
         // GetString must run before UpdateLabel, because it decides which property or text
         // UpdateLabel resolves.
@@ -231,6 +230,7 @@ namespace MPDisplay2.Controls
           if (xWW.GetValueAsString(Name, xStr, "").Contains('+'))
           {
             IsAddLabel = true;
+            propAdd3 = propAdd4 = propAdd5 = propAdd6 = propAdd7 = propAdd8 = propAdd9 = propAdd10 = "";
             string[] parts = xWW.GetValueAsString(Name, xStr, "").Split(new Char[] { '+' });
             propAdd1 = parts[0];
             propAdd2 = parts[1];
@@ -280,6 +280,7 @@ namespace MPDisplay2.Controls
             if (xWW.GetValueAsString(Name, "Label-WinID-Global", "").Contains('+'))
             {
               IsAddLabel = true;
+              propAdd3 = propAdd4 = propAdd5 = propAdd6 = propAdd7 = propAdd8 = propAdd9 = propAdd10 = "";
               string[] parts = xWW.GetValueAsString(Name, "Label-WinID-Global", "").Split(new Char[] { '+' });
               propAdd1 = parts[0];
               propAdd2 = parts[1];
@@ -331,6 +332,7 @@ namespace MPDisplay2.Controls
     //--------------------------------------------------------------------------------------------------------
     void CreateTextBitmap()
     {
+      Bitmap oldBitmap = textBitmap;
       try
       {
         scrollDelay = Delay;
@@ -340,8 +342,9 @@ namespace MPDisplay2.Controls
         using (Font font = new Font(fontName, (float)Height * 3 / 3.4F, FontStyle.Regular, GraphicsUnit.Pixel))
         {
           // The bitmap is exactly as wide as the text. Empty text measures 0 wide, the Bitmap
-          // constructor then throws, and the catch below leaves the previous bitmap in place.
-          textWidth = this.CreateGraphics().MeasureString(Label, font).ToSize().Width;
+          // constructor then throws, and the catch below leaves no bitmap, so nothing shows.
+          using (Graphics screen = this.CreateGraphics())
+            textWidth = screen.MeasureString(Label, font).ToSize().Width;
           // The timer has to be started or stopped here, because textWidth has only just become
           // known.
           StartTimer();
@@ -398,6 +401,17 @@ namespace MPDisplay2.Controls
       }
       catch
       {
+        textBitmap = null;
+        this.Invalidate();
+      }
+      // The replaced bitmap is disposed on the UI thread, which paints it; property changes
+      // rebuild the text on the host's threads.
+      if (oldBitmap != null)
+      {
+        if (InvokeRequired)
+          BeginInvoke(new MethodInvoker(oldBitmap.Dispose));
+        else
+          oldBitmap.Dispose();
       }
     }
     #endregion
@@ -558,11 +572,12 @@ namespace MPDisplay2.Controls
     {
       base.OnParentVisibleChanged(e);
 
-      // Hiding clears the text field directly, since the setter ignores empty values, and stops
-      // scrolling. Showing rebuilds the bitmap and restarts scrolling if it is needed.
+      // Hiding clears the text field directly, without rebuilding the bitmap, and stops
+      // scrolling. Showing resolves the text again, rebuilds the bitmap and restarts scrolling if
+      // it is needed.
       if (Parent.Visible)
       {
-        CreateTextBitmap();
+        UpdateLabel();
       }
       else
       {
@@ -588,10 +603,14 @@ namespace MPDisplay2.Controls
       set
       {
         string val = value;
-        // Null or empty values leave the current text unchanged, but the bitmap is still rebuilt.
+        // Null or empty values clear the text.
         if (val != null && val.Length > 0)
         {
           label = val.Trim();
+        }
+        else
+        {
+          label = "";
         }
         CreateTextBitmap();
       }
@@ -639,6 +658,16 @@ namespace MPDisplay2.Controls
       if (disposing && (components != null))
       {
         components.Dispose();
+      }
+      if (disposing)
+      {
+        GUIPropertyManager.OnPropertyChanged -= new GUIPropertyManager.OnPropertyChangedHandler(GUIPropertyManager_OnPropertyChanged);
+        GUIWindowManager.OnActivateWindow -= new GUIWindowManager.WindowActivationHandler(GUIWindowManager_OnActivateWindow);
+        if (m_Timer != null)
+        {
+          m_Timer.Dispose();
+          m_Timer = null;
+        }
       }
       base.Dispose(disposing);
     }

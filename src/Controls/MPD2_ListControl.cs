@@ -291,6 +291,7 @@ namespace MPDisplay2.Controls
           }
         }
       }
+      strFormat.Dispose();
     }
 
     public void DrawRows(Graphics graphicsRows)
@@ -416,7 +417,7 @@ namespace MPDisplay2.Controls
           {
             if (control.GetType() == typeof(GUIGroup))
             {
-              GUIGroup group2 = child as GUIGroup;
+              GUIGroup group2 = control as GUIGroup;
               foreach (GUIControl control2 in group2.Children)
               {
                 if (control2.GetType() == typeof(GUIGroup))
@@ -544,9 +545,7 @@ namespace MPDisplay2.Controls
             GUICheckButton currButton = childControl as GUICheckButton;
             if (currButton.IsEnabled && currButton.IsVisible)
             {
-              // Check buttons are listed by Arguments rather than Label, while DoStuff matches
-              // them by Label.
-              Items.Add(currButton.Arguments, "");
+              Items.Add(currButton.Label, "");
             }
           }
 
@@ -725,11 +724,13 @@ namespace MPDisplay2.Controls
         {
           // Textures are scaled once to the item area size; changing the size or the row count
           // later does not rescale them.
-          focus = new Bitmap(Image.FromFile(focusBackground), ItemRect.Size);
+          using (Image source = Image.FromFile(focusBackground))
+            focus = new Bitmap(source, ItemRect.Size);
         }
         if (File.Exists(nofocusBackground))
         {
-          nofocus = new Bitmap(Image.FromFile(nofocusBackground), ItemRect.Size);
+          using (Image source = Image.FromFile(nofocusBackground))
+            nofocus = new Bitmap(source, ItemRect.Size);
         }
 
         // The control starts hidden and the timer is already running, but UpdateList does nothing
@@ -757,9 +758,8 @@ namespace MPDisplay2.Controls
       if (e.Y > MouseY + 15)
       {
         Clicks = 0;
-        // Scrolling down stops one row before the last full page can show, so the last row can
-        // never reach the top.
-        if (isMouseDown && selecteditem < (Count - VisibleRowsCount - 1) && e.Y < Bottom)
+        // Scrolling down stops once the last row shows at the bottom of the last full page.
+        if (isMouseDown && selecteditem < (Count - VisibleRowsCount) && e.Y < Bottom)
         {
           selecteditem++;
           SelectItem(e.X, e.Y);
@@ -823,7 +823,9 @@ namespace MPDisplay2.Controls
     {
       base.OnResize(e);
 
+      Image oldBackground = BackgroundImage;
       BackgroundImage = GetBackgroundImage();
+      if (oldBackground != null) oldBackground.Dispose();
     }
 
     // Keeps the first visible row within the list, so a list rebuilt shorter shows no empty rows.

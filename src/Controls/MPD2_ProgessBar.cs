@@ -37,6 +37,12 @@ namespace MPDisplay2.Controls
       {
         components.Dispose();
       }
+      if (disposing)
+      {
+        StopThread();
+        if (OVERLAY != null) OVERLAY.Dispose();
+        if (BAR != null) BAR.Dispose();
+      }
       base.Dispose(disposing);
     }
 
@@ -101,11 +107,13 @@ namespace MPDisplay2.Controls
         if (System.IO.File.Exists(OverlayImagePath))
         {
           HasOverlayImg = true;
+          if (OVERLAY != null) OVERLAY.Dispose();
           OVERLAY = Image.FromFile(OverlayImagePath);
         }
         if (System.IO.File.Exists(BARimgPath))
         {
           HasBARimg = true;
+          if (BAR != null) BAR.Dispose();
           BAR = Image.FromFile(BARimgPath);
         }
 
@@ -213,13 +221,13 @@ namespace MPDisplay2.Controls
         }
         if (myStr != "")
         {
-          // Values containing '.' are parsed as double and truncated, and only values above 1 are
-          // taken. A zero, negative or unparsable value keeps the previous value on screen.
+          // Values containing '.' are parsed as double, with '.' as the decimal point in any culture,
+          // and truncated, and only values above 1 are taken. A zero, negative or unparsable value keeps the previous value on screen.
           if (myStr.Contains('.'))
           {
             try
             {
-              double myValue = Convert.ToDouble(myStr);
+              double myValue = Convert.ToDouble(myStr, System.Globalization.CultureInfo.InvariantCulture);
               if (myValue > 1)
               {
                 int intValue = (int)myValue;

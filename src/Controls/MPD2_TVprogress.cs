@@ -112,24 +112,28 @@ namespace MPDisplay2.Controls
         if (System.IO.File.Exists(OPath))
         {
           HasOverlayImg = true;
+          if (OVERLAY != null) OVERLAY.Dispose();
           OVERLAY = Image.FromFile(OPath);
         }
 
         if (System.IO.File.Exists(PPathTimeshift))
         {
           HasBARimgTimeShif = true;
+          if (BARTimeShift != null) BARTimeShift.Dispose();
           BARTimeShift = Image.FromFile(PPathTimeshift);
         }
 
         if (System.IO.File.Exists(PPathProgram))
         {
           HasBARimgProgram = true;
+          if (BARProgram != null) BARProgram.Dispose();
           BARProgram = Image.FromFile(PPathProgram);
         }
 
         if (System.IO.File.Exists(PPathLive))
         {
           HasBARimgLive = true;
+          if (BARLive != null) BARLive.Dispose();
           BARLive = Image.FromFile(PPathLive);
         }
 
@@ -256,14 +260,14 @@ namespace MPDisplay2.Controls
             Double dT3 = Convert.ToDouble(stT3);
             percent3 = Convert.ToInt32(dT3);
 
-            // Maximum is fixed at 100, so dragging seeks to absolute positions 0-100 rather than
-            // over the program length.
-            maximum = 100;
+            // Dragging seeks over the stream's whole length.
+            maximum = (int)g_Player.Duration;
             Invalidate();
           }
           else if (!g_Player.Playing)
           {
             provalue = 0;
+            percent1 = percent2 = percent3 = 0;
             Invalidate();
           }
         }
@@ -281,6 +285,8 @@ namespace MPDisplay2.Controls
         base.OnMouseDown(e);
         proMouseDown = true;
         ProX = e.X;
+        // The drag goes on from the played position.
+        ProSeek = (int)g_Player.CurrentPosition;
       }
     }
 
@@ -349,6 +355,15 @@ namespace MPDisplay2.Controls
       if (disposing && (components != null))
       {
         components.Dispose();
+      }
+      if (disposing)
+      {
+        StopThread();
+        MediaPortal.Player.g_Player.PlayBackStarted -= new g_Player.StartedHandler(g_Player_PlayBackStarted);
+        if (OVERLAY != null) OVERLAY.Dispose();
+        if (BARTimeShift != null) BARTimeShift.Dispose();
+        if (BARProgram != null) BARProgram.Dispose();
+        if (BARLive != null) BARLive.Dispose();
       }
       base.Dispose(disposing);
     }

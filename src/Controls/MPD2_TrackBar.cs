@@ -47,6 +47,13 @@ namespace MPDisplay2.Controls
       {
         components.Dispose();
       }
+      if (disposing)
+      {
+        StopThread();
+        MediaPortal.Player.g_Player.PlayBackStarted -= new g_Player.StartedHandler(g_Player_PlayBackStarted);
+        if (OVERLAY != null) OVERLAY.Dispose();
+        if (BAR != null) BAR.Dispose();
+      }
       base.Dispose(disposing);
     }
     private void InitializeComponent()
@@ -55,8 +62,7 @@ namespace MPDisplay2.Controls
     }
     private void LoadDefault()
     {
-      // Subscribes to a static event, so every instance stays reachable until playback events are
-      // unhooked elsewhere.
+      // Subscribes to a static event; Dispose unsubscribes.
       MediaPortal.Player.g_Player.PlayBackStarted += new g_Player.StartedHandler(g_Player_PlayBackStarted);
 
       MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + "GlobalSettings.xml");
@@ -101,12 +107,14 @@ namespace MPDisplay2.Controls
         if (System.IO.File.Exists(OPath))
         {
           HasOverlayImg = true;
+          if (OVERLAY != null) OVERLAY.Dispose();
           OVERLAY = Image.FromFile(OPath);
         }
 
         if (System.IO.File.Exists(PPath))
         {
           HasBARimg = true;
+          if (BAR != null) BAR.Dispose();
           BAR = Image.FromFile(PPath);
         }
 

@@ -36,6 +36,16 @@ namespace MPDisplay2.Controls
       UpdateStyles();
       LoadDefault();  // Basic Fallback
     }
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+      {
+        StopThread();
+        if (OVERLAY != null) OVERLAY.Dispose();
+        if (BAR != null) BAR.Dispose();
+      }
+      base.Dispose(disposing);
+    }
     private void LoadDefault()
     {
       MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + "GlobalSettings.xml");
@@ -74,12 +84,14 @@ namespace MPDisplay2.Controls
         if (System.IO.File.Exists(OPath))
         {
           HasOverlayImg = true;
+          if (OVERLAY != null) OVERLAY.Dispose();
           OVERLAY = Image.FromFile(OPath);
         }
 
         if (System.IO.File.Exists(PPath))
         {
           HasBARimg = true;
+          if (BAR != null) BAR.Dispose();
           BAR = Image.FromFile(PPath);
         }
 

@@ -75,7 +75,8 @@ namespace MPDisplay2.Controls
                 {
                     // The background is redrawn into a new bitmap at the full GUI size, so the
                     // window fills the screen whatever the source image size.
-                    this.BackgroundImage = new Bitmap(Image.FromFile(imgpath), new Size(GUIBase.GUIWidth, GUIBase.GUIHeight));
+                    using (Image source = Image.FromFile(imgpath))
+                        this.BackgroundImage = new Bitmap(source, new Size(GUIBase.GUIWidth, GUIBase.GUIHeight));
                 }
 
                 // Sections Control0 to Control99 are each checked, so numbering gaps are allowed.
@@ -289,7 +290,9 @@ namespace MPDisplay2.Controls
             anibox.Location = new Point(GUIBase.GUIWidth, anibox.Top);
             // The same picture box is reused. It is parked just past the right edge and given this
             // window's snapshot before sliding back to the centre.
+            Image oldSnapshot = anibox.BackgroundImage;
             anibox.BackgroundImage = MPD2Utils.GetAnimationImage(this);
+            if (oldSnapshot != null) oldSnapshot.Dispose();
 
             //animate it 
             Transition t = new Transition(new TransitionType_EaseInEaseOut(200));
@@ -327,6 +330,8 @@ namespace MPDisplay2.Controls
             {
                 anibox.Visible = false;
                 GUIBase.GUIBaseRef.Controls.Remove(anibox);
+                if (anibox.BackgroundImage != null) anibox.BackgroundImage.Dispose();
+                anibox.Dispose();
 
             }
             anibox = null;

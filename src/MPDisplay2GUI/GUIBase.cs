@@ -282,9 +282,9 @@ namespace MPDisplay2.MPDisplay2GUI
                     }
                 }
             }
-            catch 
+            catch (Exception ex)
             {
-                MPD2Log.Error("MPDisplay2: InitializeGUI Failed ");
+                MPD2Log.Error("MPDisplay2: InitializeGUI Failed " + ex);
             }
         }
 
@@ -372,7 +372,8 @@ namespace MPDisplay2.MPDisplay2GUI
                 string imagefile = MPD2Utils.PathSkinImages + IMAGE.GetValueAsString("General", "BackgroundImage", "");
                 if (File.Exists(imagefile))
                 {
-                    this.BackgroundImage = new Bitmap(Image.FromFile(imagefile), this.Size);
+                    using (Image source = Image.FromFile(imagefile))
+                        this.BackgroundImage = new Bitmap(source, this.Size);
                 }
                 else
                 {

@@ -29,8 +29,8 @@ namespace MPDisplay2.MPDisplay2GUI
     [DllImport("gdi32.dll", CharSet = CharSet.Auto)]
     private static extern IntPtr CreateDC(string lpszDriver, string lpszDevice, string lpszOutput, IntPtr lpIntData);
 
-    [DllImport("user32.dll", CharSet = CharSet.Auto)]
-    private static extern IntPtr ReleaseDC(IntPtr hWnd, IntPtr data);
+    [DllImport("gdi32.dll")]
+    private static extern bool DeleteDC(IntPtr hdc);
 
     [DllImport("user32")]
     private static extern int PrintWindow(IntPtr hWnd, IntPtr dc, uint flags);
@@ -191,7 +191,7 @@ namespace MPDisplay2.MPDisplay2GUI
         int brightLevel = brightness * 128 / 100;
         // Stores the percentage passed in, which ScreenBrightness compares with its settings.
         CurrentScreenBright = brightness;
-        // A new device context is created for the configured screen on every call and released
+        // A new device context is created for the configured screen on every call and deleted
         // after the ramp is set.
         DisplayContext = CreateDC(GUIBase.ScreenName, null, null, IntPtr.Zero);
         ushort[,] gammaArray = new ushort[3, 256];
@@ -209,7 +209,7 @@ namespace MPDisplay2.MPDisplay2GUI
           gammaArray[0, i] = gammaArray[1, i] = gammaArray[2, i] = sWord;
         }
         SetDeviceGammaRamp(DisplayContext, gammaArray);
-        ReleaseDC(IntPtr.Zero, DisplayContext);
+        DeleteDC(DisplayContext);
       }
       catch (Exception e)
       {

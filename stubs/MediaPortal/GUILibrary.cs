@@ -301,8 +301,5 @@ namespace MediaPortal.GUI.Library
   public class GUISelectButtonControl : GUIButtonControl { }
   public class GUIUpDownButton : GUIButtonControl { }
 
-  public class GUICheckButton : GUIButtonControl
-  {
-    public string Arguments { get; set; } = "";
-  }
+  public class GUICheckButton : GUIButtonControl { }
 }

@@ -36,6 +36,9 @@ namespace MPDisplay2.Tests
       Config.SetFolder(Config.Dir.Log, Path.Combine(home, "Log"));
       Config.SetFolder(Config.Dir.Plugins, Path.Combine(home, "Plugins"));
       Host.Prepare();
+      // Mono sends the control under a resting pointer a mouse move when its window shows, and a
+      // move restarts the plugin's window timeout: the pointer rests in a corner no control covers.
+      Cursor.Position = new Point(Screen.PrimaryScreen.Bounds.Right - 1, Screen.PrimaryScreen.Bounds.Bottom - 1);
       Plugin.Start();
       WaitFor(() => GUIBase.GUIBaseRef != null && GUIBase.GUIBaseRef.IsHandleCreated);
       GuiThread = OnUI(() => Thread.CurrentThread);
@@ -102,6 +105,13 @@ namespace MPDisplay2.Tests
       using (Graphics graphics = Graphics.FromImage(shot))
         graphics.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);
       return shot;
+    }
+
+    /// <summary>Whether the screen shows bright text pixels across the control, mid-height.</summary>
+    public static bool HasText(Control control)
+    {
+      using (Bitmap shot = OnScreen(control))
+        return Enumerable.Range(0, shot.Width).Any(x => shot.GetPixel(x, shot.Height / 2).GetBrightness() > 0.5f);
     }
 
     /// <summary>Waits until the screen over the control shows the colour at each fraction of its width, mid-height.</summary>

@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using MediaPortal;
 using MediaPortal.Configuration;
@@ -39,6 +41,24 @@ namespace MPDisplay2.Tests
       WaitFor(() => !MPD2Plugin.splashscreen.Visible);
       Assert.True(OnUI(() => GUIBase.GUIBaseRef.Visible));
       Assert.Equal("Home", OnUI(() => MPD2Utils.GetCurretWindow().Name));
+    }
+
+    // Here, as the plugin's start points the log at the host's log folder.
+    [Fact]
+    public void ThreadsLoggingAtOnceEachWriteTheirLine()
+    {
+      string logFile = MPD2Log.LogFile;
+      MPD2Log.LogFile = Path.Combine(Path.GetTempPath(), "mpdisplay2-log-" + Guid.NewGuid() + ".log");
+      try
+      {
+        Parallel.For(0, 400, new ParallelOptions { MaxDegreeOfParallelism = 8 }, i => MPD2Log.Info("line " + i));
+        Assert.Equal(400, File.ReadAllLines(MPD2Log.LogFile).Count(l => l.Contains("[Info]")));
+      }
+      finally
+      {
+        File.Delete(MPD2Log.LogFile);
+        MPD2Log.LogFile = logFile;
+      }
     }
 
     [Fact]
@@ -154,11 +174,60 @@ namespace MPDisplay2.Tests
       Host.Execute("property #currentmodule My Music");
       Assert.Equal("My Music", OnUI(() => ((MPD2_Label)label).Label));
       // Text pixels where the label lies in its window: a label Mono parked elsewhere leaves none.
-      WaitFor(() =>
+      WaitFor(() => HasText(label));
+
+      Host.Execute("property #currentmodule");
+      Assert.Equal("", OnUI(() => ((MPD2_Label)label).Label));
+      WaitFor(() => !HasText(label));
+    }
+
+    [Fact]
+    public void HeaderLabelSetEmptyShowsNoText()
+    {
+      MPD2_HeaderLabel header = (MPD2_HeaderLabel)SkinControl(0, "Control0");
+      WaitFor(() => HasText(header));
+      OnUI(() => header.Label = "");
+      try
       {
-        using (Bitmap shot = OnScreen(label))
-          return Enumerable.Range(0, shot.Width).Any(x => shot.GetPixel(x, shot.Height / 2).GetBrightness() > 0.5f);
+        WaitFor(() => !HasText(header));
+      }
+      finally
+      {
+        OnUI(() => header.Label = "MPDisplay2");
+      }
+    }
+
+    [Fact]
+    public void LabelJoinsTheActiveWindowsPartsAndLetsGoOfThePropertiesWhenDisposed()
+    {
+      string skin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "MPDisplay2", "Skin", "Default", "LabelParts.xml");
+      File.WriteAllText(skin, "<MPDisplay2><section name=\"Control0\"><entry name=\"Label-WinID-7\">#a+#b+#c</entry>" +
+                              "<entry name=\"Label-WinID-8\">#a+#b</entry></section></MPDisplay2>");
+      foreach (string part in new[] { "a", "b", "c" })
+        Host.Execute("property #" + part + " " + part.ToUpper());
+      MPD2_Label label = OnUI(() =>
+      {
+        var added = new MPD2_Label { Name = "Control0" };
+        MPD2Utils.GetWindowByID(0).Controls.Add(added);
+        added.LoadSettings("LabelParts.xml", "Control0");
+        return added;
       });
+      try
+      {
+        Host.Execute("window 7");
+        Assert.Equal("ABC", label.Label);
+        Host.Execute("window 8");
+        Assert.Equal("AB", label.Label);
+
+        OnUI(() => { label.Dispose(); return 0; });
+        Host.Execute("property #a Z");
+        Assert.Equal("AB", label.Label);
+      }
+      finally
+      {
+        OnUI(() => { label.Dispose(); return 0; });
+        File.Delete(skin);
+      }
     }
 
     [Fact]
@@ -168,6 +237,18 @@ namespace MPDisplay2.Tests
       Host.Execute("play music song.mp3");
       WaitForWindow(1);
       WaitForColours(SkinControl(1, "Control2"), (0.5, Color.FromArgb(70, 130, 180)), (0.9, Color.Black));
+
+      // A decimal point is read as one where the culture's is a comma.
+      CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        Host.Execute("property #Play.Current.Rating 2.5");
+        WaitForColours(SkinControl(1, "Control2"), (0.1, Color.FromArgb(70, 130, 180)), (0.5, Color.Black));
+      }
+      finally
+      {
+        CultureInfo.DefaultThreadCurrentCulture = null;
+      }
     }
 
     [Fact]
@@ -204,6 +285,73 @@ namespace MPDisplay2.Tests
       Host.Execute("dialog close");
       // Time-shift (red) up to half, live (green) beyond.
       WaitForColours(SkinControl(2, "Control1"), (0.25, Color.FromArgb(200, 40, 40)), (0.75, Color.FromArgb(40, 170, 70)));
+    }
+
+    [Fact]
+    public void TvProgressDragSeeksOnFromThePlayedPositionOverTheWholeStream()
+    {
+      Host.Execute("fullscreen on");
+      Host.Execute("play tv channel.ts 600");
+      WaitForWindow(2);
+      g_Player.SeekAbsolute(300);
+      TVHome.UpdateProgressPercentageBar();
+      // The bar takes the stream's length with the percentages on its next poll, every 500 ms.
+      Thread.Sleep(1000);
+
+      Control bar = SkinControl(2, "Control1");
+      Press(bar, 100, 10);
+      foreach (int x in new[] { 110, 120, 130, 140, 150 })
+        Press(bar, x, 10, "OnMouseMove");
+      Assert.InRange(g_Player.CurrentPosition, 305, 308);
+    }
+
+    [Fact]
+    public void ListDragScrollsDownUntilTheLastRowShows()
+    {
+      MPD2_ListControl list = (MPD2_ListControl)SkinControl(0, "Control2");
+      Host.Execute("facade 501 " + string.Join(";", Enumerable.Range(1, 40).Select(i => "Song " + i)));
+      Host.Execute("window 501");
+      WaitFor(() => OnUI(() => list.Count == 40));
+      // Rows take their height from the text drawn in them.
+      OnUI(() => { list.Refresh(); return 0; });
+
+      Press(list, 10, 10);
+      for (int y = 26; y < OnUI(() => list.Height); y += 16)
+        Press(list, 10, y, "OnMouseMove");
+      Assert.Equal(40 - OnUI(() => list.Height / list.ItemHeight), OnUI(() => list.selecteditem));
+    }
+
+    [Fact]
+    public void ListShowsAndTapsTheButtonsOfAGroupNestedInAnActionGroup()
+    {
+      MPD2_ListControl list = (MPD2_ListControl)SkinControl(0, "Control2");
+      Host.Execute("buttons 36 Unused");
+      var buttons = new GUIGroup();
+      buttons.Children.Add(new GUIButtonControl { Label = "Play" });
+      buttons.Children.Add(new GUICheckButton { Label = "Repeat" });
+      GUIGroup group = buttons;
+      for (int depth = 0; depth < 2; depth++)
+      {
+        var outer = new GUIGroup();
+        outer.Children.Add(group);
+        group = outer;
+      }
+      var actionGroup = new GUIActionGroup();
+      actionGroup.Children.Add(group);
+      GUIWindowManager.GetWindow(36).Children.Clear();
+      GUIWindowManager.GetWindow(36).Children.Add(actionGroup);
+
+      Host.Execute("window 36");
+      WaitFor(() => OnUI(() => list.Count == 2));
+      Assert.Equal(new[] { "Play", "Repeat" }, OnUI(() => new[] { list.Items[0].Text, list.Items[1].Text }));
+      int secondRow = OnUI(() => list.ItemInnerClientRect.Y + list.ItemHeight * 3 / 2);
+      var actions = ActionsDuring(sent =>
+      {
+        Press(list, 10, secondRow);
+        Assert.Equal("Repeat", GUIPropertyManager.GetProperty("#highlightedbutton"));
+        Press(list, 10, secondRow);
+      });
+      Assert.Equal(Action.ActionType.ACTION_SELECT_ITEM, Assert.Single(actions));
     }
 
     [Fact]

@@ -27,5 +27,20 @@ namespace MPDisplay2.Tests
         File.Delete(file);
       }
     }
+
+    [Fact]
+    public void MissingFileRemovesNothingAndListsNoEntries()
+    {
+      string file = Path.Combine(Path.GetTempPath(), "mpdisplay2-missing-" + Guid.NewGuid() + ".xml");
+      using (var settings = new MPD2XmlReadWrite(file))
+      {
+        settings.SetValue("PLUGIN SETTINGS", "Skin", null);
+        settings.RemoveEntry("PLUGIN SETTINGS", "Skin");
+        Assert.Empty(settings.TestEntry("PLUGIN SETTINGS"));
+        settings.SetValue("PLUGIN SETTINGS", "Skin", "Dark");
+        Assert.Empty(settings.TestEntry("Other"));
+      }
+      File.Delete(file);
+    }
   }
 }
