@@ -273,15 +273,8 @@ namespace MPDisplay2.Controls
           Image oldImage = this.ImgImage;
           HasImage = true;
           this.ImgImage = Image.FromFile(value);
-          // The replaced picture is disposed on the UI thread, which paints it; property changes
-          // set a new one on the host's threads.
-          if (oldImage != null)
-          {
-            if (InvokeRequired)
-              BeginInvoke(new MethodInvoker(oldImage.Dispose));
-            else
-              oldImage.Dispose();
-          }
+          // Property changes set a new picture on the host's threads.
+          MPDisplay2.MPDisplay2GUI.MPD2Utils.DisposeOnUIThread(this, oldImage);
         }
         else
         {

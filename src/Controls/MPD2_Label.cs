@@ -404,15 +404,8 @@ namespace MPDisplay2.Controls
         textBitmap = null;
         this.Invalidate();
       }
-      // The replaced bitmap is disposed on the UI thread, which paints it; property changes
-      // rebuild the text on the host's threads.
-      if (oldBitmap != null)
-      {
-        if (InvokeRequired)
-          BeginInvoke(new MethodInvoker(oldBitmap.Dispose));
-        else
-          oldBitmap.Dispose();
-      }
+      // Property changes rebuild the text on the host's threads.
+      MPD2Utils.DisposeOnUIThread(this, oldBitmap);
     }
     #endregion
     //--------------------------------------------------------------------------------------------------------

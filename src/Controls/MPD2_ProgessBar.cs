@@ -221,8 +221,9 @@ namespace MPDisplay2.Controls
         }
         if (myStr != "")
         {
-          // Values containing '.' are parsed as double, with '.' as the decimal point in any culture,
-          // and truncated, and only values above 1 are taken. A zero, negative or unparsable value keeps the previous value on screen.
+          // Values containing '.' are parsed as double, with '.' as the decimal point in any
+          // culture, and truncated, and only values above 1 are taken. A zero, negative or
+          // unparsable value keeps the previous value on screen.
           if (myStr.Contains('.'))
           {
             try

@@ -237,6 +237,20 @@ namespace MPDisplay2.MPDisplay2GUI
       }
     }
 
+    /// <summary>
+    /// Disposes what a control has just stopped painting. Off the UI thread the dispose is queued
+    /// there, so a paint under way finishes first.
+    /// </summary>
+    public static void DisposeOnUIThread(Control owner, IDisposable replaced)
+    {
+      if (replaced == null)
+        return;
+      if (owner.InvokeRequired)
+        owner.BeginInvoke(new MethodInvoker(replaced.Dispose));
+      else
+        replaced.Dispose();
+    }
+
     public static Image GetAnimationImage(Control ctrl)
     {
       // slower with high cpu load but works on every skin

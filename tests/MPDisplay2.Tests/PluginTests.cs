@@ -124,13 +124,20 @@ namespace MPDisplay2.Tests
       WaitFor(() => OnUI(() => !recording.Visible));
     }
 
-    [Fact]
-    public void ListFirstRowStaysInRangeWhenRebuiltShorter()
+    /// <summary>The home window's list, filled with the 40 songs of the host's list window.</summary>
+    private static MPD2_ListControl HomeListOfFortySongs()
     {
       MPD2_ListControl list = (MPD2_ListControl)SkinControl(0, "Control2");
       Host.Execute("facade 501 " + string.Join(";", Enumerable.Range(1, 40).Select(i => "Song " + i)));
       Host.Execute("window 501");
       WaitFor(() => OnUI(() => list.Count == 40));
+      return list;
+    }
+
+    [Fact]
+    public void ListFirstRowStaysInRangeWhenRebuiltShorter()
+    {
+      MPD2_ListControl list = HomeListOfFortySongs();
       GUIControl.SelectItemControl(501, 50, 39);
       WaitFor(() => OnUI(() => list.selecteditem > 0));
 
@@ -308,10 +315,7 @@ namespace MPDisplay2.Tests
     [Fact]
     public void ListDragScrollsDownUntilTheLastRowShows()
     {
-      MPD2_ListControl list = (MPD2_ListControl)SkinControl(0, "Control2");
-      Host.Execute("facade 501 " + string.Join(";", Enumerable.Range(1, 40).Select(i => "Song " + i)));
-      Host.Execute("window 501");
-      WaitFor(() => OnUI(() => list.Count == 40));
+      MPD2_ListControl list = HomeListOfFortySongs();
       // Rows take their height from the text drawn in them.
       OnUI(() => { list.Refresh(); return 0; });
 
