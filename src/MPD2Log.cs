@@ -23,7 +23,7 @@ namespace MPDisplay2
     public static string logDateTime
     {
       // Short date in the current culture, then the time of day with fractional seconds.
-      get { return DateTime.Now.ToShortDateString() + " " + TimeSpan.FromTicks(DateTime.Now.TimeOfDay.Ticks).ToString(); }
+      get { return DateTime.Now.ToShortDateString() + " " + DateTime.Now.TimeOfDay.ToString(); }
     }
 
     public static string logThreadName
@@ -40,9 +40,7 @@ namespace MPDisplay2
       lock (FileLock)
       using (StreamWriter w = File.AppendText(LogFile))
       {
-        string LogString = logDateTime + " [Error]" + logThreadName;
-
-        w.WriteLine(LogString + error);
+        w.WriteLine(logDateTime + " [Error]" + logThreadName + error);
       }
     }
 
@@ -51,9 +49,7 @@ namespace MPDisplay2
       lock (FileLock)
       using (StreamWriter w = File.AppendText(LogFile))
       {
-        string LogString = logDateTime + " [Info]" + logThreadName;
-
-        w.WriteLine(LogString + error);
+        w.WriteLine(logDateTime + " [Info]" + logThreadName + error);
       }
     }
 
@@ -62,9 +58,7 @@ namespace MPDisplay2
       lock (FileLock)
       using (StreamWriter w = File.AppendText(LogFile))
       {
-        string LogString = logDateTime + " [Debug]" + logThreadName;
-
-        w.WriteLine(LogString + error);
+        w.WriteLine(logDateTime + " [Debug]" + logThreadName + error);
       }
     }
 

@@ -167,8 +167,7 @@ namespace MPDisplay2
       try
       {
         // Decimals, out-of-range numbers and other text fall back to the default.
-        int num = int.Parse(iString);
-        return num;
+        return int.Parse(iString);
       }
       catch (Exception)
       {

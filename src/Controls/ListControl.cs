@@ -297,7 +297,7 @@ namespace MPDisplay2.Controls
             item.ThumbNail = strItemThumb;
 
             // Add new item to the list
-            nIndex = Insert(nIndex, item);
+            Insert(nIndex, item);
 
             // Return created item for edition
             return item;
@@ -445,8 +445,7 @@ namespace MPDisplay2.Controls
             {
                 if (item == this[i].Text)
                 {
-                    MPD2ListItem item1 = this[i];
-                    return item1;
+                    return this[i];
                 }
             }
             return null;

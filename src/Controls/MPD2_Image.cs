@@ -141,8 +141,7 @@ namespace MPDisplay2.Controls
     {
       if (IsMPimg)
       {
-        String tmpImagePath = ImgPath + GUIPropertyManager.GetProperty(ImgProp) + ImgExt;
-        ImageFilename = tmpImagePath;
+        ImageFilename = ImgPath + GUIPropertyManager.GetProperty(ImgProp) + ImgExt;
       }
       else
       {

@@ -595,11 +595,10 @@ namespace MPDisplay2.Controls
       }
       set
       {
-        string val = value;
         // Null or empty values clear the text.
-        if (val != null && val.Length > 0)
+        if (value != null && value.Length > 0)
         {
-          label = val.Trim();
+          label = value.Trim();
         }
         else
         {

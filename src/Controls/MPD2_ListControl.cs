@@ -236,12 +236,10 @@ namespace MPDisplay2.Controls
         if (nofocus != null) graphicsRow.DrawImage(nofocus, ItemInnerClientRect.X, rectRow.Y, ItemInnerClientRect.Width, rectRow.Height);
       }
 
-      int nXPos = 0;
       // Draw the Cell text
-      Rectangle rectCell = new Rectangle(nXPos, rectRow.Y, Width, rectRow.Height);
+      Rectangle rectCell = new Rectangle(0, rectRow.Y, Width, rectRow.Height);
 
       DrawItemText(graphicsRow, rectCell, item.Text, item.ThumbImage, textAlign, textColor1, textColor2, item.Selected);
-      nXPos += Width;
     }
 
     public void DrawItemText(Graphics graphicsCell, Rectangle rectCell, string strCellText, System.Drawing.Image thumb,
@@ -373,13 +371,9 @@ namespace MPDisplay2.Controls
     public void InterpretCoords(int ScreenX, int ScreenY, out int ItemX, out int ItemY, out int nItem)
     {
       nItem = 0;
-      ItemX = 0;
       ItemY = 0;
 
-      int nXPos = 0;
-
-      ItemX = ScreenX - nXPos;
-      nXPos += Width;
+      ItemX = ScreenX;
 
       // Points outside the inner rectangle leave nItem at 0, so such a tap selects the first item.
       if (ScreenY >= ItemInnerClientRect.Y && ScreenY < ItemInnerClientRect.Bottom)
@@ -861,29 +855,27 @@ namespace MPDisplay2.Controls
 
     private void SelectItemIndex(int index)
     {
-      int k = index;
-
       if (LastSelectionIndex < Count)
       {
         Items[LastSelectionIndex].Selected = false;
       }
 
       // -1 means no selection; the highlight is then only removed.
-      if (k < Count && k != -1)
+      if (index < Count && index != -1)
       {
-        Items.ClearSelection(Items[k]);
-        LastSelectionIndex = k;
-        Items[k].Selected = true;
-        FocusedItem = Items[k];
+        Items.ClearSelection(Items[index]);
+        LastSelectionIndex = index;
+        Items[index].Selected = true;
+        FocusedItem = Items[index];
 
         if (!IsItemVisible(FocusedItem))
         {
           // An off-screen selection is scrolled so it becomes the last visible row; for example
           // item 12 with 5 visible rows puts row 8 at the top.
-          int newFirst = k - (VisibleRowsCount - 1);
+          int newFirst = index - (VisibleRowsCount - 1);
           // When that would scroll past the end or before the start, the view jumps back to the
           // top instead.
-          if ((newFirst <= (Count - VisibleRowsCount)) && (k >= VisibleRowsCount - 1))
+          if ((newFirst <= (Count - VisibleRowsCount)) && (index >= VisibleRowsCount - 1))
           {
             selecteditem = newFirst;
           }

@@ -231,8 +231,7 @@ namespace MPDisplay2.Controls
               double myValue = Convert.ToDouble(myStr, System.Globalization.CultureInfo.InvariantCulture);
               if (myValue > 1)
               {
-                int intValue = (int)myValue;
-                provalue = intValue;
+                provalue = (int)myValue;
                 Invalidate();
               }
             }

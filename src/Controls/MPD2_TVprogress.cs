@@ -137,8 +137,8 @@ namespace MPDisplay2.Controls
           BARLive = Image.FromFile(PPathLive);
         }
 
-        Size = new Size((int)xmlSkin.GetValueAsInt(ctrlName, "Width", 50), (int)xmlSkin.GetValueAsInt(ctrlName, "Height", 50));
-        Location = new Point((int)xmlSkin.GetValueAsInt(ctrlName, "PosX", 50), (int)xmlSkin.GetValueAsInt(ctrlName, "PosY", 50));
+        Size = new Size(xmlSkin.GetValueAsInt(ctrlName, "Width", 50), xmlSkin.GetValueAsInt(ctrlName, "Height", 50));
+        Location = new Point(xmlSkin.GetValueAsInt(ctrlName, "PosX", 50), xmlSkin.GetValueAsInt(ctrlName, "PosY", 50));
 
         Invalidate();
         StartThread();
@@ -160,21 +160,21 @@ namespace MPDisplay2.Controls
       if (HasBARimgLive)
       {
         // Integer percentage of width, for example width 300 at 40 percent gives 120 pixels.
-        int g = System.Convert.ToInt32((rect.Width * percent3) / 100);
+        int g = rect.Width * percent3 / 100;
         Rectangle rectGreen = new Rectangle(rect.X, rect.Y, g, rect.Height);
         e.Graphics.DrawImage(BARLive, rectGreen);
       }
 
       if (HasBARimgProgram)
       {
-        int b = System.Convert.ToInt32((rect.Width * percent2) / 100);
+        int b = rect.Width * percent2 / 100;
         Rectangle rectBlue = new Rectangle(rect.X, rect.Y, b, rect.Height);
         e.Graphics.DrawImage(BARProgram, rectBlue);
       }
 
       if (HasBARimgTimeShif)
       {
-        int r = System.Convert.ToInt32((rect.Width * percent1) / 100);
+        int r = rect.Width * percent1 / 100;
         Rectangle rectRed = new Rectangle(rect.X, rect.Y, r, rect.Height);
         e.Graphics.DrawImage(BARTimeShift, rectRed);
       }
@@ -244,21 +244,15 @@ namespace MPDisplay2.Controls
             // Supports: Timeshift, Record, Live
 
             // Timeshifting (Red-bar)
-            string stT1 = GUIPropertyManager.GetProperty("#TV.Record.percent1");
             // An empty or non-numeric property throws here; the catch below then leaves all three
             // percentages at their old values.
-            Double dT1 = Convert.ToDouble(stT1);
-            percent1 = Convert.ToInt32(dT1);
+            percent1 = Convert.ToInt32(Convert.ToDouble(GUIPropertyManager.GetProperty("#TV.Record.percent1")));
 
             // Recording + Playing (Blue-bar)
-            string stT2 = GUIPropertyManager.GetProperty("#TV.Record.percent2");
-            Double dT2 = Convert.ToDouble(stT2);
-            percent2 = Convert.ToInt32(dT2);
+            percent2 = Convert.ToInt32(Convert.ToDouble(GUIPropertyManager.GetProperty("#TV.Record.percent2")));
 
             // Live (Green-bar)
-            string stT3 = GUIPropertyManager.GetProperty("#TV.Record.percent3");
-            Double dT3 = Convert.ToDouble(stT3);
-            percent3 = Convert.ToInt32(dT3);
+            percent3 = Convert.ToInt32(Convert.ToDouble(GUIPropertyManager.GetProperty("#TV.Record.percent3")));
 
             // Dragging seeks over the stream's whole length.
             maximum = (int)g_Player.Duration;

@@ -119,8 +119,8 @@ namespace MPDisplay2.Controls
         }
 
         // Missing skin values fall back to a 50x50 control at 50,50.
-        Size = new Size((int)xmlSkin.GetValueAsInt(ctrlName, "Width", 50), (int)xmlSkin.GetValueAsInt(ctrlName, "Height", 50));
-        Location = new Point((int)xmlSkin.GetValueAsInt(ctrlName, "PosX", 50), (int)xmlSkin.GetValueAsInt(ctrlName, "PosY", 50));
+        Size = new Size(xmlSkin.GetValueAsInt(ctrlName, "Width", 50), xmlSkin.GetValueAsInt(ctrlName, "Height", 50));
+        Location = new Point(xmlSkin.GetValueAsInt(ctrlName, "PosX", 50), xmlSkin.GetValueAsInt(ctrlName, "PosY", 50));
 
         Invalidate();
         // The timer is created once; later calls reuse it.

@@ -307,7 +307,7 @@ namespace MPDisplay2.Controls
         void addNew_TransitionCompletedEvent(object sender, MPDisplay2.MPDisplay2GUI.Transition.Args e)
         {
             //set the animation pictur box
-            anibox.Scale(new SizeF((float)GUIBase.GUIWidth/(float) anibox.Width, (float)GUIBase.GUIHeight /(float) anibox.Height));
+            anibox.Scale(new SizeF((float)GUIBase.GUIWidth / anibox.Width, (float)GUIBase.GUIHeight / anibox.Height));
             anibox.Location = new Point(0, 0);
 
             //wait briefly

@@ -273,7 +273,7 @@ namespace MPDisplay2.MPDisplay2GUI
                             //Load control for dialogs
                             LoadDialogs();
                             //Set resolution
-                            this.Scale(new SizeF((float)ScreenWidth / (float)this.Width, (float)ScreenHeight / (float)this.Height));
+                            this.Scale(new SizeF((float)ScreenWidth / this.Width, (float)ScreenHeight / this.Height));
                             //Set background image
                             LoadGUIBackground();
                             MPD2Log.Info("MPDisplay2: Initialized");

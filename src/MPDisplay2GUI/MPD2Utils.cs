@@ -43,8 +43,7 @@ namespace MPDisplay2.MPDisplay2GUI
 
     public static Rectangle GetRectangle(Control ctrl)
     {
-      Rectangle ctrlrec = new Rectangle(ctrl.Location, ctrl.Size);
-      return ctrlrec;
+      return new Rectangle(ctrl.Location, ctrl.Size);
     }
 
     public static void SendAction(MediaPortal.GUI.Library.Action.ActionType action)
@@ -66,7 +65,7 @@ namespace MPDisplay2.MPDisplay2GUI
 
     public static void GoToMPWindow(int mpwindow)
     {
-      MediaPortal.GUI.Library.GUIWindowManager.ActivateWindow((int)mpwindow, true);
+      MediaPortal.GUI.Library.GUIWindowManager.ActivateWindow(mpwindow, true);
     }
 
     public static void ShowMPD2window(int winID)
@@ -203,10 +202,9 @@ namespace MPDisplay2.MPDisplay2GUI
           // Caps the value at the ushort range so the cast below cannot wrap to a small number.
           if (ang > 65535)
             ang = 65535;
-          ushort sWord = (ushort)ang;
           // The same curve goes to red, green and blue, so only brightness changes, not colour
           // balance.
-          gammaArray[0, i] = gammaArray[1, i] = gammaArray[2, i] = sWord;
+          gammaArray[0, i] = gammaArray[1, i] = gammaArray[2, i] = (ushort)ang;
         }
         SetDeviceGammaRamp(DisplayContext, gammaArray);
         DeleteDC(DisplayContext);

@@ -16,15 +16,12 @@ namespace MPDisplay2.MPDisplay2GUI
         public object copy (object o)
         {
             // A double is a value type, so unboxing and reboxing gives an independent copy.
-            double d = (double) o;
-            return d;
+            return (double)o;
         }
 
         public object getIntermediateValue(object start, object end, double dPercentage)
         {
-            double dStart = (double)start;
-            double dEnd = (double)end;
-            return Utility.interpolate(dStart, dEnd, dPercentage);
+            return Utility.interpolate((double)start, (double)end, dPercentage);
         }
         #endregion
     }

@@ -14,15 +14,12 @@ namespace MPDisplay2.MPDisplay2GUI
 
     public object copy(object o)
     {
-      int i = (int)o;
-      return i;
+      return (int)o;
     }
 
     public object getIntermediateValue(object start, object end, double dPercentage)
     {
-      int iStart = (int)start;
-      int iEnd = (int)end;
-      return (int)Math.Round(Utility.interpolate(iStart, iEnd, dPercentage));
+      return (int)Math.Round(Utility.interpolate((int)start, (int)end, dPercentage));
     }
   }
 }

@@ -15,7 +15,7 @@ namespace MPDisplay2.MPDisplay2GUI
             // A zero time would divide by zero in onTimer.
             if (iTransitionTime <= 0)
                 throw new Exception ("Transition time must be greater than zero.");
-            m_dTransitionTime = (double)iTransitionTime;
+            m_dTransitionTime = iTransitionTime;
         }
 
 		#region ITransitionType interface
