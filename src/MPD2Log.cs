@@ -44,21 +44,21 @@ namespace MPDisplay2
       }
     }
 
-    public static void Info(string error)
+    public static void Info(string message)
     {
       lock (FileLock)
       using (StreamWriter w = File.AppendText(LogFile))
       {
-        w.WriteLine(logDateTime + " [Info]" + logThreadName + error);
+        w.WriteLine(logDateTime + " [Info]" + logThreadName + message);
       }
     }
 
-    public static void Debug(string error)
+    public static void Debug(string message)
     {
       lock (FileLock)
       using (StreamWriter w = File.AppendText(LogFile))
       {
-        w.WriteLine(logDateTime + " [Debug]" + logThreadName + error);
+        w.WriteLine(logDateTime + " [Debug]" + logThreadName + message);
       }
     }
 

@@ -22,7 +22,7 @@ namespace MPDisplay2.Controls
     internal EQData[] Bands = new EQData[16];
     private bool HasImg = false;
     private Image IMG;
-    private System.Threading.Timer t = null;
+    private System.Threading.Timer timer = null;
 
     public MPD2_Equalizer()
     {
@@ -177,18 +177,18 @@ namespace MPDisplay2.Controls
     }
     private void StartThread()
     {
-      if (t == null)
+      if (timer == null)
       {
         // Ticks every 50 ms on a thread-pool thread; DrawBands marshals back to the UI thread.
-        t = new System.Threading.Timer(new TimerCallback(UpdateBands), null, 50, 50);
+        timer = new System.Threading.Timer(new TimerCallback(UpdateBands), null, 50, 50);
       }
     }
     private void StopThread()
     {
-      if (t != null)
+      if (timer != null)
       {
-        t.Dispose();
-        t = null;
+        timer.Dispose();
+        timer = null;
       }
     }
     private void UpdateBands(object state)

@@ -34,20 +34,20 @@ namespace MPDisplay2.Controls
     private bool isMouseDown = false;
     private int LastSelectionIndex = 0;
     private string lastselecteditem;
-    private GUIListItem listitemchanged = null;
-    private string listchanged;
+    private GUIListItem lastListItem = null;
+    private string firstItemPath;
     private ItemCollection m_Items;
     private int m_nItemHeight = 18;
     private int maxHeight = 0;
-    private int MenuChange = -1;
+    private int menuWindowId = -1;
     private int MouseY;
     private GUIGroup NewButtonGroup = null;
     private System.Drawing.Image nofocus;
-        public int selecteditem = 0;
+    public int FirstVisibleIndex = 0;
         private Color selectedTextColor1 = Color.Blue;
     private Color selectedTextColor2 = Color.Blue;
 
-    private System.Threading.Timer t = null;
+    private System.Threading.Timer timer = null;
 
     private ContentAlignment textAlign = ContentAlignment.MiddleLeft;
     private int textAlpha = 150;
@@ -69,7 +69,7 @@ namespace MPDisplay2.Controls
       GUIPropertyManager.OnPropertyChanged += new GUIPropertyManager.OnPropertyChangedHandler(GUIPropertyManager_OnPropertyChanged);
     }
 
-    private void DoStuff()
+    private void SelectFocusedItemInMediaPortal()
     {
       if (isFacadeFocused)
       {
@@ -300,9 +300,8 @@ namespace MPDisplay2.Controls
                                        ItemInnerClientRect.Height);
       }
 
-      // selecteditem is the index of the first visible row, not the selection; rows are drawn from
-      // it downward.
-      int nItem = selecteditem;
+      // Rows are drawn from the first visible one downward.
+      int nItem = FirstVisibleIndex;
       Rectangle rectRow = ItemRect;
       rectRow.Height = ItemHeight;
 
@@ -380,7 +379,7 @@ namespace MPDisplay2.Controls
       {
         // Row index is the offset from the top divided by row height, plus the first visible
         // index; for example y = 40 with 18 px rows and first row 3 gives item 5.
-        nItem = (ScreenY - ItemInnerClientRect.Y) / ItemHeight + selecteditem;
+        nItem = (ScreenY - ItemInnerClientRect.Y) / ItemHeight + FirstVisibleIndex;
         // ItemY is the offset inside that row, 40 % 18 = 4 in the same example.
         ItemY = (ScreenY - ItemInnerClientRect.Y) % ItemHeight;
       }
@@ -445,7 +444,7 @@ namespace MPDisplay2.Controls
     public bool IsItemVisible(MPD2ListItem item)
     {
       int nItem = Items.FindItemIndex(item);
-      return (nItem >= selecteditem && nItem < selecteditem + VisibleRowsCount);
+      return (nItem >= FirstVisibleIndex && nItem < FirstVisibleIndex + VisibleRowsCount);
     }
 
     public bool isListWindow()
@@ -582,15 +581,15 @@ namespace MPDisplay2.Controls
       // is not empty and the last item is the same object; any one of these changing forces a full
       // rebuild.
       if (Facade == null || pCurrentlistitem == null ||
-          (pCurrentlistitem.Path == listchanged && Count > 0 && pLastlistitem == listitemchanged))
+          (pCurrentlistitem.Path == firstItemPath && Count > 0 && pLastlistitem == lastListItem))
       {
         // not chanced
         return;
       }
       Items.Clear();
 
-      listchanged = GUIControl.GetListItem(CurrentMPWindowId, Facade.GetID, 0).Path;
-      listitemchanged = GUIControl.GetListItem(CurrentMPWindowId, Facade.GetID, Facade.Count - 1);
+      firstItemPath = GUIControl.GetListItem(CurrentMPWindowId, Facade.GetID, 0).Path;
+      lastListItem = GUIControl.GetListItem(CurrentMPWindowId, Facade.GetID, Facade.Count - 1);
 
       foreach (GUIListItem item in Facade.ListLayout.ListItems)
       {
@@ -598,8 +597,9 @@ namespace MPDisplay2.Controls
         {
           if (item.HasThumbnail)
           {
-            // Folders are shown with square brackets; DoStuff strips the first and last character
-            // again before matching the facade label, so both places must agree on this wrapping.
+            // Folders are shown with square brackets; SelectFocusedItemInMediaPortal strips the first
+            // and last character again before matching the facade label, so both places must agree on
+            // this wrapping.
             Items.Add("[" + item.Label + "]", item.ThumbnailImage);
           }
           else if (!item.HasThumbnail)
@@ -640,12 +640,12 @@ namespace MPDisplay2.Controls
 
     public void LoadMenuItems()
     {
-      // MenuChange holds the window id the menu was loaded for; resetting it to -1 elsewhere
+      // menuWindowId holds the window id the menu was loaded for; resetting it to -1 elsewhere
       // forces a reload on the next visit.
-      if (MenuChange != CurrentMPWindowId)
+      if (menuWindowId != CurrentMPWindowId)
       {
         Items.Clear();
-        MenuChange = CurrentMPWindowId;
+        menuWindowId = CurrentMPWindowId;
         foreach (MenuButtonInfo menuItem in HomeMenu.ButtonInfos)
         {
           Items.Add(menuItem.Text, "");
@@ -753,9 +753,9 @@ namespace MPDisplay2.Controls
       {
         Clicks = 0;
         // Scrolling down stops once the last row shows at the bottom of the last full page.
-        if (isMouseDown && selecteditem < (Count - VisibleRowsCount) && e.Y < Bottom)
+        if (isMouseDown && FirstVisibleIndex < (Count - VisibleRowsCount) && e.Y < Bottom)
         {
-          selecteditem++;
+          FirstVisibleIndex++;
           SelectItem(e.X, e.Y);
           MouseY = e.Y;
         }
@@ -763,9 +763,9 @@ namespace MPDisplay2.Controls
       if (e.Y < MouseY - 15)
       {
         Clicks = 0;
-        if (isMouseDown && selecteditem > 0 && e.Y > Top)
+        if (isMouseDown && FirstVisibleIndex > 0 && e.Y > Top)
         {
-          selecteditem--;
+          FirstVisibleIndex--;
           SelectItem(e.X, e.Y);
           MouseY = e.Y;
         }
@@ -807,9 +807,9 @@ namespace MPDisplay2.Controls
         // rebuilds every source from scratch.
         StopThread();
         Items.Clear();
-        MenuChange = -1;
-        listchanged = null;
-        listitemchanged = null;
+        menuWindowId = -1;
+        firstItemPath = null;
+        lastListItem = null;
       }
     }
 
@@ -825,7 +825,7 @@ namespace MPDisplay2.Controls
     // Keeps the first visible row within the list, so a list rebuilt shorter shows no empty rows.
     private void RecalcScroll()
     {
-      selecteditem = Math.Max(0, Math.Min(selecteditem, Count - VisibleRowsCount));
+      FirstVisibleIndex = Math.Max(0, Math.Min(FirstVisibleIndex, Count - VisibleRowsCount));
     }
 
     public void SelectItem(int x, int y)
@@ -849,7 +849,7 @@ namespace MPDisplay2.Controls
         LastSelectionIndex = nItem;
         Items[nItem].Selected = true;
         FocusedItem = Items[nItem];
-        DoStuff();
+        SelectFocusedItemInMediaPortal();
       }
     }
 
@@ -877,11 +877,11 @@ namespace MPDisplay2.Controls
           // top instead.
           if ((newFirst <= (Count - VisibleRowsCount)) && (index >= VisibleRowsCount - 1))
           {
-            selecteditem = newFirst;
+            FirstVisibleIndex = newFirst;
           }
           else
           {
-            selecteditem = 0;
+            FirstVisibleIndex = 0;
           }
         }
       }
@@ -912,11 +912,11 @@ namespace MPDisplay2.Controls
             int newFirst = k - (VisibleRowsCount - 1);
             if ((newFirst <= (Count - VisibleRowsCount)) && (k >= VisibleRowsCount - 1))
             {
-              selecteditem = newFirst;
+              FirstVisibleIndex = newFirst;
             }
             else
             {
-              selecteditem = 0;
+              FirstVisibleIndex = 0;
             }
           }
         }
@@ -926,20 +926,20 @@ namespace MPDisplay2.Controls
 
     private void StartThread()
     {
-      if (t == null)
+      if (timer == null)
       {
         // Polls every 250 ms starting at once; a second call while a timer exists does nothing, so
         // only one timer ever drives UpdateList.
-        t = new System.Threading.Timer(UpdateProgress, null, 0, 250);
+        timer = new System.Threading.Timer(UpdateProgress, null, 0, 250);
       }
     }
 
     private void StopThread()
     {
-      if (t != null)
+      if (timer != null)
       {
-        t.Dispose();
-        t = null;
+        timer.Dispose();
+        timer = null;
       }
     }
 
@@ -955,7 +955,7 @@ namespace MPDisplay2.Controls
 
           if (isListWindow())
           {
-            MenuChange = -1;
+            menuWindowId = -1;
             if (Facade.ListLayout != null && Facade.ListLayout.IsFocused)
             {
               CurrentButtonGroup = null;
@@ -972,10 +972,10 @@ namespace MPDisplay2.Controls
             }
             else
             {
-              // Setting listchanged to "-" makes the next LoadListContent see a changed first path
+              // Setting firstItemPath to "-" makes the next LoadListContent see a changed first path
               // and rebuild, once focus returns to the facade.
-              listchanged = "-";
-              listitemchanged = null;
+              firstItemPath = "-";
+              lastListItem = null;
               if (isButtonMenu())
               {
                 LoadButtonGroupItems();
@@ -991,15 +991,15 @@ namespace MPDisplay2.Controls
           {
             isButtonGroupFocused = false;
             isFacadeFocused = false;
-            listchanged = "-";
-            listitemchanged = null;
+            firstItemPath = "-";
+            lastListItem = null;
             LoadMenuItems();
           }
           else if (!isListWindow() && !isMenuWindow())
           {
-            listchanged = "-";
-            listitemchanged = null;
-            MenuChange = -1;
+            firstItemPath = "-";
+            lastListItem = null;
+            menuWindowId = -1;
             if (isButtonMenu())
             {
               LoadButtonGroupItems();

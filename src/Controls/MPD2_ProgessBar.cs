@@ -23,7 +23,7 @@ namespace MPDisplay2.Controls
     private int maximum = 100;
     private int provalue = 0;
     private string property = "";
-    System.Threading.Timer t;
+    System.Threading.Timer timer;
     private Image BAR;
     private Image OVERLAY;
 
@@ -99,10 +99,10 @@ namespace MPDisplay2.Controls
 
     public void LoadSettings(string skinXml, string ctrlName)
     {
-      using (MPD2XmlReadWrite MPD2_TimeCtrlXML = new MPD2XmlReadWrite(MPD2Utils.PathSkin + skinXml))
+      using (MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPD2Utils.PathSkin + skinXml))
       {
-        string OverlayImagePath = MPD2Utils.PathSkinImages + MPD2_TimeCtrlXML.GetValueAsString(ctrlName, "OverlayImage", "");
-        string BARimgPath = MPD2Utils.PathSkinImages + MPD2_TimeCtrlXML.GetValueAsString(ctrlName, "ProgressImage", "");
+        string OverlayImagePath = MPD2Utils.PathSkinImages + xmlSkin.GetValueAsString(ctrlName, "OverlayImage", "");
+        string BARimgPath = MPD2Utils.PathSkinImages + xmlSkin.GetValueAsString(ctrlName, "ProgressImage", "");
 
         if (System.IO.File.Exists(OverlayImagePath))
         {
@@ -118,14 +118,14 @@ namespace MPDisplay2.Controls
         }
 
         // Size and position default to 50 when the entry is missing or not an integer.
-        this.Size = new System.Drawing.Size(MPD2_TimeCtrlXML.GetValueAsInt(ctrlName, "Width", 50), MPD2_TimeCtrlXML.GetValueAsInt(ctrlName, "Height", 50));
+        this.Size = new System.Drawing.Size(xmlSkin.GetValueAsInt(ctrlName, "Width", 50), xmlSkin.GetValueAsInt(ctrlName, "Height", 50));
 
-        this.Location = new System.Drawing.Point(MPD2_TimeCtrlXML.GetValueAsInt(ctrlName, "PosX", 50), MPD2_TimeCtrlXML.GetValueAsInt(ctrlName, "PosY", 50));
+        this.Location = new System.Drawing.Point(xmlSkin.GetValueAsInt(ctrlName, "PosX", 50), xmlSkin.GetValueAsInt(ctrlName, "PosY", 50));
 
-        maximum = MPD2_TimeCtrlXML.GetValueAsInt(ctrlName, "Maximum", 100);
+        maximum = xmlSkin.GetValueAsInt(ctrlName, "Maximum", 100);
         // A value starting with '#' is looked up as a GUI property on each tick. Any other value
         // is parsed as a literal number.
-        property = MPD2_TimeCtrlXML.GetValueAsString(ctrlName, "Value", "");
+        property = xmlSkin.GetValueAsString(ctrlName, "Value", "");
         this.Invalidate();
         StartThread();
       }
@@ -178,19 +178,19 @@ namespace MPDisplay2.Controls
     {
       // Only one timer runs at a time. The first tick comes after 500 ms, then one every 500 ms,
       // on a thread-pool thread.
-      if (t == null)
-        t = new System.Threading.Timer(UpdateProgress, null, 500, 500);
+      if (timer == null)
+        timer = new System.Threading.Timer(UpdateProgress, null, 500, 500);
     }
 
     private void StopThread()
     {
-      if (t != null)
+      if (timer != null)
       {
         // Resets the value so the bar shows empty when it becomes visible again.
         provalue = 0;
         Invalidate();
-        t.Dispose();
-        t = null;
+        timer.Dispose();
+        timer = null;
       }
     }
 

@@ -32,7 +32,7 @@ namespace MPDisplay2.Controls
     /// Defaults draw a full live bar with empty program and timeshift bars until the first update.
     /// </summary>
     private int percent3 = 100;
-    private System.Threading.Timer t = null;
+    private System.Threading.Timer timer = null;
 
     // Mouse seek-bar
     private bool proMouseDown;
@@ -205,19 +205,19 @@ namespace MPDisplay2.Controls
     }
     private void StartThread()
     {
-      if (t == null)
+      if (timer == null)
       {
-        t = new System.Threading.Timer(new TimerCallback(UpdateProgress), null, 500, 500);
+        timer = new System.Threading.Timer(new TimerCallback(UpdateProgress), null, 500, 500);
       }
     }
     private void StopThread()
     {
-      if (t != null)
+      if (timer != null)
       {
         provalue = 0;
         Invalidate();
-        t.Dispose();
-        t = null;
+        timer.Dispose();
+        timer = null;
       }
     }
     private void UpdateProgress(object state)

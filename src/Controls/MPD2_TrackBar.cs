@@ -22,7 +22,7 @@ namespace MPDisplay2.Controls
     private Image OVERLAY;
     private int maximum = 100;
     private int provalue = 0;
-    private System.Threading.Timer t = null;
+    private System.Threading.Timer timer = null;
 
     // Mouse seek-bar
     private bool proMouseDown;
@@ -173,20 +173,20 @@ namespace MPDisplay2.Controls
     }
     private void StartThread()
     {
-      if (t == null)
+      if (timer == null)
       {
         // Polls every 500 ms on a thread-pool thread; DrawProgress marshals back to the UI thread.
-        t = new System.Threading.Timer(new TimerCallback(UpdateProgress), null, 500, 500);
+        timer = new System.Threading.Timer(new TimerCallback(UpdateProgress), null, 500, 500);
       }
     }
     private void StopThread()
     {
-      if (t != null)
+      if (timer != null)
       {
         provalue = 0;
         Invalidate();
-        t.Dispose();
-        t = null;
+        timer.Dispose();
+        timer = null;
       }
     }
     private void UpdateProgress(object state)

@@ -19,7 +19,7 @@ namespace MPDisplay2.Controls
     private Image BAR;
     private Image OVERLAY;
     private int provalue = 0;
-    private System.Threading.Timer t = null;
+    private System.Threading.Timer timer = null;
 
     // Mouse volume drag
     private bool proMouseDown;
@@ -143,19 +143,19 @@ namespace MPDisplay2.Controls
     }
     private void StartThread()
     {
-      if (t == null)
+      if (timer == null)
       {
         // The first read comes at once so the bar is right when the window shows, then one every
         // 500 ms on a thread-pool thread; ReadVolume marshals back to the UI thread.
-        t = new System.Threading.Timer(new TimerCallback(UpdateVolume), null, 0, 500);
+        timer = new System.Threading.Timer(new TimerCallback(UpdateVolume), null, 0, 500);
       }
     }
     private void StopThread()
     {
-      if (t != null)
+      if (timer != null)
       {
-        t.Dispose();
-        t = null;
+        timer.Dispose();
+        timer = null;
       }
     }
     private void UpdateVolume(object state)

@@ -22,7 +22,7 @@ namespace MPDisplay2.Controls
         private int windowId = 0;
         private bool timeoutOverride = false;
         private PictureBox anibox = null;
-        private System.Threading.Timer t = null;
+        private System.Threading.Timer timer = null;
         private bool IsWindowLoaded = false;
         private string SkinXml = "";
         private System.ComponentModel.IContainer components = null;
@@ -343,21 +343,21 @@ namespace MPDisplay2.Controls
 
         private void StartThread()
         {
-            if (t == null)
+            if (timer == null)
             {
                 // The first tick comes after 1 s, then one every 2 s, on a thread-pool thread
                 // rather than the UI thread.
-                t = new System.Threading.Timer(new TimerCallback(UpdateProgress), null, 1000, 2000);
+                timer = new System.Threading.Timer(new TimerCallback(UpdateProgress), null, 1000, 2000);
             }
         }
         private void StopThread()
         {
-            if (t != null)
+            if (timer != null)
             {
                 // Disposing stops future ticks but does not wait for a callback that is already
                 // running.
-                t.Dispose();
-                t = null;
+                timer.Dispose();
+                timer = null;
             }
         }
         private void UpdateProgress(Object state)

@@ -39,7 +39,7 @@ namespace MPDisplay2.MPDisplay2GUI
 
         //Dialog
         private int  ChannelChanged = -1;
-        private int id = -1;
+        private int NewMPD2dialog = -1;
         private int CurrentMPdialog = -1;
         private bool MPD2dialogVisible = false;
         private int NewMPdialog = -1;
@@ -335,14 +335,14 @@ namespace MPDisplay2.MPDisplay2GUI
         public void LoadDialogs()
         {
             splashmsg = "Loading Dialogs....";
-            using (MPD2XmlReadWrite WIN = new MPD2XmlReadWrite(MPD2Utils.PathSkin + "DialogManager.xml"))
+            using (MPD2XmlReadWrite DIA = new MPD2XmlReadWrite(MPD2Utils.PathSkin + "DialogManager.xml"))
             {
                 // Same scan over Dialog0 to Dialog49. Dialogs without an ID get 0.
                 for (int i = 0; i < 50; i++)
                 {
-                    string window = "Dialog" + i.ToString();
+                    string dialog = "Dialog" + i.ToString();
 
-                    string skinfile = WIN.GetValueAsString(window, "SkinXML", "");
+                    string skinfile = DIA.GetValueAsString(dialog, "SkinXML", "");
 
 
 
@@ -350,12 +350,12 @@ namespace MPDisplay2.MPDisplay2GUI
                     {
                         splashmsg = "Loading " + skinfile + "....";
                         MPD2Log.Info("Dialog SkinFile (" + skinfile + ") Loaded ");
-                        MPD2_Dialog curWindow = new MPD2_Dialog();
-                        this.Controls.Add(curWindow);
-                        curWindow.Name = WIN.GetValueAsString(window, "Name", "");
-                        curWindow.DialogID = WIN.GetValueAsInt(window, "ID", 0);
-                        curWindow.LoadSkinControls(WIN.GetValueAsString(window, "SkinXML", ""));
-                        curWindow.Visible = false;
+                        MPD2_Dialog curDialog = new MPD2_Dialog();
+                        this.Controls.Add(curDialog);
+                        curDialog.Name = DIA.GetValueAsString(dialog, "Name", "");
+                        curDialog.DialogID = DIA.GetValueAsInt(dialog, "ID", 0);
+                        curDialog.LoadSkinControls(DIA.GetValueAsString(dialog, "SkinXML", ""));
+                        curDialog.Visible = false;
                     }
 
 
@@ -578,21 +578,21 @@ namespace MPDisplay2.MPDisplay2GUI
         public void DialogSwitcher()
         {
             // ActiveWindowEx includes MediaPortal dialogs. DialogManager.xml is read only when it
-            // changes, and an unmapped dialog gives id -1.
+            // changes, and an unmapped dialog gives -1.
             if (NewMPdialog != GUIWindowManager.ActiveWindowEx)
             {
                 NewMPdialog = GUIWindowManager.ActiveWindowEx;
                 using (MPD2XmlReadWrite DIA = new MPD2XmlReadWrite(MPD2Utils.PathSkin + "DialogManager.xml"))
                 {
 
-                    id = DIA.GetValueAsInt("DialogVisibility", "MPDialogID.Is" + NewMPdialog.ToString(), -1);
+                    NewMPD2dialog = DIA.GetValueAsInt("DialogVisibility", "MPDialogID.Is" + NewMPdialog.ToString(), -1);
 
                 }
 
             }
 
 
-            if (id != -1)
+            if (NewMPD2dialog != -1)
             {
                 // Acts once per change of MediaPortal dialog. If a dialog is already shown, this
                 // change only clears it (the same ShowMPD2dialog call is used to remove it), and
@@ -608,8 +608,8 @@ namespace MPDisplay2.MPDisplay2GUI
                     }
                     else if (MPD2dialogVisible == false)
                     {
-                        MPD2Utils.ShowMPD2dialog(id);
-                        currentMPD2dialog = id;
+                        MPD2Utils.ShowMPD2dialog(NewMPD2dialog);
+                        currentMPD2dialog = NewMPD2dialog;
                         CurrentMPdialog =NewMPdialog;
                         MPD2dialogVisible = true;
                     }
@@ -619,7 +619,7 @@ namespace MPDisplay2.MPDisplay2GUI
             {
                 // No mapped dialog is active, so any dialog still shown is removed and the
                 // tracking state is reset to -1.
-                if (id == -1)
+                if (NewMPD2dialog == -1)
                 {
                     if (MPD2dialogVisible == true)
                     {

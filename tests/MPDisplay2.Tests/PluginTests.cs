@@ -139,12 +139,12 @@ namespace MPDisplay2.Tests
     {
       MPD2_ListControl list = HomeListOfFortySongs();
       GUIControl.SelectItemControl(501, 50, 39);
-      WaitFor(() => OnUI(() => list.selecteditem > 0));
+      WaitFor(() => OnUI(() => list.FirstVisibleIndex > 0));
 
       Host.Execute("buttons 35 Play;Shuffle;Repeat");
       Host.Execute("window 35");
       WaitFor(() => OnUI(() => list.Count == 3));
-      Assert.Equal(0, OnUI(() => list.selecteditem));
+      Assert.Equal(0, OnUI(() => list.FirstVisibleIndex));
     }
 
     [Fact]
@@ -322,7 +322,7 @@ namespace MPDisplay2.Tests
       Press(list, 10, 10);
       for (int y = 26; y < OnUI(() => list.Height); y += 16)
         Press(list, 10, y, "OnMouseMove");
-      Assert.Equal(40 - OnUI(() => list.Height / list.ItemHeight), OnUI(() => list.selecteditem));
+      Assert.Equal(40 - OnUI(() => list.Height / list.ItemHeight), OnUI(() => list.FirstVisibleIndex));
     }
 
     [Fact]
