@@ -85,7 +85,6 @@ namespace MPDisplay2
       }
       else
       {
-        string s = value.ToString();
         if (document.DocumentElement == null)
         {
           XmlElement elem = document.CreateElement("MPDisplay2");
@@ -111,7 +110,7 @@ namespace MPDisplay2
           entryNode = sectionNode.AppendChild(sectionElem);
         }
         // An existing entry is overwritten with the value's ToString text.
-        entryNode.InnerText = s;
+        entryNode.InnerText = value.ToString();
         modified = true;
       }
     }

@@ -339,7 +339,7 @@ namespace MPDisplay2.Controls
         textX = 0;
         // The font's pixel size is slightly smaller than the control height, leaving room for the
         // layer offsets. A 34 px high label gets a 30 px font.
-        using (Font font = new Font(fontName, (float)Height * 3 / 3.4F, FontStyle.Regular, GraphicsUnit.Pixel))
+        using (Font font = new Font(fontName, Height * 3 / 3.4F, FontStyle.Regular, GraphicsUnit.Pixel))
         {
           // The bitmap is exactly as wide as the text. Empty text measures 0 wide, the Bitmap
           // constructor then throws, and the catch below leaves no bitmap, so nothing shows.

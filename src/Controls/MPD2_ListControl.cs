@@ -245,9 +245,6 @@ namespace MPDisplay2.Controls
     public void DrawItemText(Graphics graphicsCell, Rectangle rectCell, string strCellText, System.Drawing.Image thumb,
                              ContentAlignment alignment, Color textColor1, Color textColor2, bool bSelected)
     {
-      int actualWidth = rectCell.Width - ItemPaddingSize * 2;
-      int actualHeight = rectCell.Height - ItemPaddingSize * 2;
-
       StringFormat strFormat = new StringFormat();
       Rectangle drawRectangle;
 

@@ -48,14 +48,12 @@ namespace MPDisplay2.MPDisplay2GUI
 
     public static void SendAction(MediaPortal.GUI.Library.Action.ActionType action)
     {
-      var delAction = new MediaPortal.GUI.Library.Action(action, 0, 0);
-      MediaPortal.GUI.Library.GUIGraphicsContext.OnAction(delAction);
+      MediaPortal.GUI.Library.GUIGraphicsContext.OnAction(new MediaPortal.GUI.Library.Action(action, 0, 0));
     }
 
     public static void SendAction(int action)
     {
-      var delAction = new MediaPortal.GUI.Library.Action((MediaPortal.GUI.Library.Action.ActionType)action, 0, 0);
-      MediaPortal.GUI.Library.GUIGraphicsContext.OnAction(delAction);
+      MediaPortal.GUI.Library.GUIGraphicsContext.OnAction(new MediaPortal.GUI.Library.Action((MediaPortal.GUI.Library.Action.ActionType)action, 0, 0));
     }
 
     public static void GoToMPWindow(MediaPortal.GUI.Library.GUIWindow.Window mpwindow)
