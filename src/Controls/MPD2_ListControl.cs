@@ -927,7 +927,7 @@ namespace MPDisplay2.Controls
       {
         // Polls every 250 ms starting at once; a second call while a timer exists does nothing, so
         // only one timer ever drives UpdateList.
-        timer = new System.Threading.Timer(UpdateProgress, null, 0, 250);
+        timer = new System.Threading.Timer(UpdateItems, null, 0, 250);
       }
     }
 
@@ -1017,7 +1017,7 @@ namespace MPDisplay2.Controls
 
     private bool IsGetttingList = false;
 
-    private void UpdateProgress(object state)
+    private void UpdateItems(object state)
     {
       // Ticks are ignored while the media center is stopping or its main thread is not running, so
       // the list is not refreshed against windows that are being torn down.

@@ -347,7 +347,7 @@ namespace MPDisplay2.Controls
             {
                 // The first tick comes after 1 s, then one every 2 s, on a thread-pool thread
                 // rather than the UI thread.
-                timer = new System.Threading.Timer(new TimerCallback(UpdateProgress), null, 1000, 2000);
+                timer = new System.Threading.Timer(new TimerCallback(UpdateControls), null, 1000, 2000);
             }
         }
         private void StopThread()
@@ -360,7 +360,7 @@ namespace MPDisplay2.Controls
                 timer = null;
             }
         }
-        private void UpdateProgress(Object state)
+        private void UpdateControls(Object state)
         {
             // Visibility is not re-evaluated while the application is stopping or the main loop
             // flag is off.
