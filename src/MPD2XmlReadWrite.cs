@@ -103,11 +103,11 @@ namespace MPDisplay2
         XmlNode entryNode = sectionNode.SelectSingleNode(GetEntryPath(entry));
         if (entryNode == null)
         {
-          XmlElement sectionElem = document.CreateElement("entry");
+          XmlElement entryElem = document.CreateElement("entry");
           XmlAttribute attr = document.CreateAttribute("name");
           attr.Value = entry;
-          sectionElem.Attributes.Append(attr);
-          entryNode = sectionNode.AppendChild(sectionElem);
+          entryElem.Attributes.Append(attr);
+          entryNode = sectionNode.AppendChild(entryElem);
         }
         // An existing entry is overwritten with the value's ToString text.
         entryNode.InnerText = value.ToString();
@@ -160,13 +160,13 @@ namespace MPDisplay2
     {
       object obj = GetValue(section, entry);
       if (obj == null) return iDefault;
-      string iString = obj.ToString();
-      if (iString == null) return iDefault;
-      if (iString.Length == 0) return iDefault;
+      string strValue = obj.ToString();
+      if (strValue == null) return iDefault;
+      if (strValue.Length == 0) return iDefault;
       try
       {
         // Decimals, out-of-range numbers and other text fall back to the default.
-        return int.Parse(iString);
+        return int.Parse(strValue);
       }
       catch (Exception)
       {

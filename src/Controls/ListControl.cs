@@ -439,11 +439,11 @@ namespace MPDisplay2.Controls
         /// <summary>
         /// Returns the first item whose text matches exactly, or null when none does.
         /// </summary>
-        public MPD2ListItem FindItemText(string item)
+        public MPD2ListItem FindItemText(string text)
         {
             for (int i = 0; i < Count; i++)
             {
-                if (item == this[i].Text)
+                if (text == this[i].Text)
                 {
                     return this[i];
                 }

@@ -169,28 +169,28 @@ namespace MPDisplay2.Controls
             // (2,-2) and (1,-1), front last at (0,0) so it lies on top.
             if (gfxQuality == "High")
             {
-              using (Brush back1 = new LinearGradientBrush(drawingRectangle, b_Color1, b_Color2, gradientAngle))
-                textGrafx.DrawString(label, font, back1, 3, -3);
-              using (Brush back2 = new LinearGradientBrush(drawingRectangle, m_Color1, m_Color2, gradientAngle))
+              using (Brush back = new LinearGradientBrush(drawingRectangle, b_Color1, b_Color2, gradientAngle))
+                textGrafx.DrawString(label, font, back, 3, -3);
+              using (Brush middle = new LinearGradientBrush(drawingRectangle, m_Color1, m_Color2, gradientAngle))
               {
-                textGrafx.DrawString(label, font, back2, 2, -2);
-                textGrafx.DrawString(label, font, back2, 1, -1);
+                textGrafx.DrawString(label, font, middle, 2, -2);
+                textGrafx.DrawString(label, font, middle, 1, -1);
               }
-              using (Brush back3 = new LinearGradientBrush(drawingRectangle, f_Color1, f_Color2, gradientAngle))
-                textGrafx.DrawString(label, font, back3, 0, 0);
+              using (Brush front = new LinearGradientBrush(drawingRectangle, f_Color1, f_Color2, gradientAngle))
+                textGrafx.DrawString(label, font, front, 0, 0);
             }
             else if (gfxQuality == "Medium")
             {
-              using (Brush back1 = new LinearGradientBrush(drawingRectangle, b_Color1, b_Color2, gradientAngle))
-                textGrafx.DrawString(label, font, back1, 1, -1);
-              using (Brush back3 = new LinearGradientBrush(drawingRectangle, f_Color1, f_Color2, gradientAngle))
-                textGrafx.DrawString(label, font, back3, 0, 0);
+              using (Brush back = new LinearGradientBrush(drawingRectangle, b_Color1, b_Color2, gradientAngle))
+                textGrafx.DrawString(label, font, back, 1, -1);
+              using (Brush front = new LinearGradientBrush(drawingRectangle, f_Color1, f_Color2, gradientAngle))
+                textGrafx.DrawString(label, font, front, 0, 0);
             }
             else
             {
               // The front layer only, with no shading.
-              using (Brush back3 = new LinearGradientBrush(drawingRectangle, f_Color1, f_Color2, gradientAngle))
-                textGrafx.DrawString(label, font, back3, 0, 0);
+              using (Brush front = new LinearGradientBrush(drawingRectangle, f_Color1, f_Color2, gradientAngle))
+                textGrafx.DrawString(label, font, front, 0, 0);
             }
 
             #endregion

@@ -21,10 +21,10 @@ namespace MPDisplay2.MPDisplay2GUI
     // Dll External Method Imports
 
     [DllImport("gdi32.dll", CharSet = CharSet.Auto)]
-    private static extern bool GetDeviceGammaRamp(IntPtr hWnd, [MarshalAs(UnmanagedType.LPArray)] ushort[,] lpRamp);
+    private static extern bool GetDeviceGammaRamp(IntPtr hdc, [MarshalAs(UnmanagedType.LPArray)] ushort[,] lpRamp);
 
     [DllImport("gdi32.dll", CharSet = CharSet.Auto)]
-    private static extern bool SetDeviceGammaRamp(IntPtr hWnd, [MarshalAs(UnmanagedType.LPArray)] ushort[,] lpRamp);
+    private static extern bool SetDeviceGammaRamp(IntPtr hdc, [MarshalAs(UnmanagedType.LPArray)] ushort[,] lpRamp);
 
     [DllImport("gdi32.dll", CharSet = CharSet.Auto)]
     private static extern IntPtr CreateDC(string lpszDriver, string lpszDevice, string lpszOutput, IntPtr lpIntData);
@@ -196,13 +196,13 @@ namespace MPDisplay2.MPDisplay2GUI
         {
           // Each ramp entry is i times (level + 128), so level 0 gives a multiplier of 128 and
           // level 128 gives 256; at level 128, i = 255 gives 65280, still under the cap.
-          int ang = i * (brightLevel + 128);
+          int rampValue = i * (brightLevel + 128);
           // Caps the value at the ushort range so the cast below cannot wrap to a small number.
-          if (ang > 65535)
-            ang = 65535;
+          if (rampValue > 65535)
+            rampValue = 65535;
           // The same curve goes to red, green and blue, so only brightness changes, not colour
           // balance.
-          gammaArray[0, i] = gammaArray[1, i] = gammaArray[2, i] = (ushort)ang;
+          gammaArray[0, i] = gammaArray[1, i] = gammaArray[2, i] = (ushort)rampValue;
         }
         SetDeviceGammaRamp(DisplayContext, gammaArray);
         DeleteDC(DisplayContext);

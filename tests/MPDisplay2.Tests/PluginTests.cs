@@ -25,11 +25,11 @@ namespace MPDisplay2.Tests
   [TestCaseOrderer("MPDisplay2.Tests.PluginTestOrderer", "MPDisplay2.Tests")]
   public class PluginTests : IClassFixture<PluginFixture>
   {
-    private readonly PluginFixture plugin;
+    private readonly PluginFixture fixture;
 
     public PluginTests(PluginFixture fixture)
     {
-      plugin = fixture;
+      this.fixture = fixture;
       Reset();
     }
 
@@ -379,8 +379,8 @@ namespace MPDisplay2.Tests
     [Fact]
     public void StopEndsTheGuiThread()
     {
-      plugin.Plugin.Stop();
-      Assert.False(plugin.GuiThread.IsAlive);
+      fixture.Plugin.Stop();
+      Assert.False(fixture.GuiThread.IsAlive);
     }
   }
 }
