@@ -320,7 +320,7 @@ namespace MPDisplay2.Controls
             else
             {
               IsAddLabel = false;
-              prop = xWW.GetValueAsString(Name, "Label-WinID-Global", ""); ;
+              prop = xWW.GetValueAsString(Name, "Label-WinID-Global", "");
             }
           }
         }

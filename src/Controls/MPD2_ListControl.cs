@@ -417,8 +417,7 @@ namespace MPDisplay2.Controls
                   {
                     if (control3.GetType() == typeof(GUIGroup))
                     {
-                      GUIGroup group4 = control3 as GUIGroup;
-                      group = group4;
+                      group = control3 as GUIGroup;
                       break;
                     }
                   }
@@ -485,8 +484,7 @@ namespace MPDisplay2.Controls
       {
         if (control.GetType() == typeof(GUIMenuControl))
         {
-          GUIMenuControl menu = control as GUIMenuControl;
-          HomeMenu = menu;
+          HomeMenu = control as GUIMenuControl;
           return true;
         }
       }
