@@ -47,7 +47,7 @@ namespace MPDisplay2.Controls
     }
     private void LoadDefault()
     {
-      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + "GlobalSettings.xml");
+      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPD2Utils.PathSkin + "GlobalSettings.xml");
       try
       {
         string IPath = MPD2Utils.PathSkinImages + xmlSkin.GetValueAsString("Equalizer", "Image", "");
@@ -70,7 +70,7 @@ namespace MPDisplay2.Controls
 
     public void LoadSettings(string skinXml, string ctrlName)
     {
-      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + skinXml);
+      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPD2Utils.PathSkin + skinXml);
       try
       {
         string IPath = MPD2Utils.PathSkinImages + xmlSkin.GetValueAsString(ctrlName, "Image", "");

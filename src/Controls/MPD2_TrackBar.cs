@@ -65,7 +65,7 @@ namespace MPDisplay2.Controls
       // Subscribes to a static event; Dispose unsubscribes.
       MediaPortal.Player.g_Player.PlayBackStarted += new g_Player.StartedHandler(g_Player_PlayBackStarted);
 
-      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + "GlobalSettings.xml");
+      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPD2Utils.PathSkin + "GlobalSettings.xml");
       try
       {
         string OPath = MPD2Utils.PathSkinImages + xmlSkin.GetValueAsString("TrackBar", "OverlayImage", "");
@@ -98,7 +98,7 @@ namespace MPDisplay2.Controls
 
     public void LoadSettings(string skinXml, string ctrlName)
     {
-      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + skinXml);
+      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPD2Utils.PathSkin + skinXml);
       try
       {
         string OPath = MPD2Utils.PathSkinImages + xmlSkin.GetValueAsString(ctrlName, "OverlayImage", "");

@@ -48,7 +48,7 @@ namespace MPDisplay2.Controls
     }
     private void LoadDefault()
     {
-      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + "GlobalSettings.xml");
+      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPD2Utils.PathSkin + "GlobalSettings.xml");
       try
       {
         string OPath = MPD2Utils.PathSkinImages + xmlSkin.GetValueAsString("VolumeBar", "OverlayImage", "");
@@ -75,7 +75,7 @@ namespace MPDisplay2.Controls
 
     public void LoadSettings(string skinXml, string ctrlName)
     {
-      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPDisplay2.MPDisplay2GUI.MPD2Utils.PathSkin + skinXml);
+      MPD2XmlReadWrite xmlSkin = new MPD2XmlReadWrite(MPD2Utils.PathSkin + skinXml);
       try
       {
         string OPath = MPD2Utils.PathSkinImages + xmlSkin.GetValueAsString(ctrlName, "OverlayImage", "");

@@ -279,12 +279,12 @@ namespace MPDisplay2.Controls
             Transition t = new Transition(new TransitionType_EaseInEaseOut(200));
             // Moving Left to -GUIWidth takes the whole box past the left edge.
             t.add(anibox, "Left", -GUIBase.GUIWidth);
-            t.TransitionCompletedEvent += new EventHandler<MPDisplay2.MPDisplay2GUI.Transition.Args>(removeOld_TransitionCompletedEvent);
+            t.TransitionCompletedEvent += new EventHandler<Transition.Args>(removeOld_TransitionCompletedEvent);
             t.run();
         }
 
         //after The previous window animation is complete
-        void removeOld_TransitionCompletedEvent(object sender, MPDisplay2.MPDisplay2GUI.Transition.Args e)
+        void removeOld_TransitionCompletedEvent(object sender, Transition.Args e)
         { 
             //reset the animation picture box so we can animate the new window
             anibox.Location = new Point(GUIBase.GUIWidth, anibox.Top);
@@ -298,13 +298,13 @@ namespace MPDisplay2.Controls
             Transition t = new Transition(new TransitionType_EaseInEaseOut(200));
             // Ends at the same centred position the old snapshot started from.
             t.add(anibox, "Left", (GUIBase.GUIWidth - anibox.Width) / 2);
-            t.TransitionCompletedEvent += new EventHandler<MPDisplay2.MPDisplay2GUI.Transition.Args>(addNew_TransitionCompletedEvent);
+            t.TransitionCompletedEvent += new EventHandler<Transition.Args>(addNew_TransitionCompletedEvent);
             t.run();
 
         }
 
         // after the next window animation is complete
-        void addNew_TransitionCompletedEvent(object sender, MPDisplay2.MPDisplay2GUI.Transition.Args e)
+        void addNew_TransitionCompletedEvent(object sender, Transition.Args e)
         {
             //set the animation pictur box
             anibox.Scale(new SizeF((float)GUIBase.GUIWidth / anibox.Width, (float)GUIBase.GUIHeight / anibox.Height));
@@ -314,12 +314,12 @@ namespace MPDisplay2.Controls
             Transition t = new Transition(new TransitionType_Linear(50));
             // Left is already 0, so this transition only acts as a 50 ms pause before the swap.
             t.add(anibox, "Left", 0);
-            t.TransitionCompletedEvent += new EventHandler<MPDisplay2.MPDisplay2GUI.Transition.Args>(wait_TransitionCompletedEvent);
+            t.TransitionCompletedEvent += new EventHandler<Transition.Args>(wait_TransitionCompletedEvent);
             t.run();
         }
 
         // after the wait time is complete
-        void wait_TransitionCompletedEvent(object sender, MPDisplay2.MPDisplay2GUI.Transition.Args e)
+        void wait_TransitionCompletedEvent(object sender, Transition.Args e)
         {
             // The real window is painted and shown before the overlay is removed, so the screen
             // never shows a blank gap between them.
