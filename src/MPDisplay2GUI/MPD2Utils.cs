@@ -235,13 +235,14 @@ namespace MPDisplay2.MPDisplay2GUI
 
     /// <summary>
     /// Disposes what a control has just stopped painting. Off the UI thread the dispose is queued
-    /// there, so a paint under way finishes first.
+    /// there, so a paint under way finishes first; a control without a handle paints nothing, so
+    /// it is disposed at once.
     /// </summary>
     public static void DisposeOnUIThread(Control owner, IDisposable replaced)
     {
       if (replaced == null)
         return;
-      if (owner.InvokeRequired)
+      if (owner.InvokeRequired && owner.IsHandleCreated)
         owner.BeginInvoke(new MethodInvoker(replaced.Dispose));
       else
         replaced.Dispose();
